@@ -1,0 +1,125 @@
+using System;
+using Android.OS;
+using AndroidX.RecyclerView.Widget;
+using AndroidX.Fragment.App;
+using Android.Widget;
+using Android.Views;
+using Nordador.Models;
+using Nordador.Adapters;
+using Android.Content;
+using Nordador.Data;
+using RestSharp;
+using Newtonsoft.Json;
+using Nordador.ViewModels;
+using System.Collections.Generic;
+
+namespace Nordador.Fragments
+{
+    /// <summary>
+    /// Uses the same layout and the same cache as the home screen, so a refresh here also
+    /// overwrites what the home screen shows from cache.
+    /// </summary>
+    public class LearnFragment : Fragment
+    {
+        private RecyclerView recyclerView;
+        private ProgressBar progressBar;
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var view = inflater.Inflate(Resource.Layout.fragment_home, container, false);
+            recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+            progressBar = view.FindViewById<ProgressBar>(Resource.Id.progressBar);
+
+            return view;
+        }
+
+        public override async void OnActivityCreated(Bundle savedInstanceState)
+        {
+            base.OnActivityCreated(savedInstanceState);
+
+            var data = SettingsHelper.GetData(Activity);
+            // A missing cache leaves landingData null, and the adapter constructor call then
+            // throws.
+            var landingData = JsonConvert.DeserializeObject<LandingData>(data);
+            var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
+                                            landingData.Featured,
+                                            landingData.Genres,
+                                            new List<ViewStat>());
+            var viewStats = await Repository.GetUniqueViewStats(7);
+            adapter.ViewStats = viewStats;
+            
+            recyclerView.SetAdapter(adapter);
+            progressBar.Visibility = ViewStates.Gone;
+
+            adapter.ItemClick += (sender, e) =>
+            {
+                if (e.Position == 0 && landingData != null)
+                {
+                    var data = JsonConvert.SerializeObject(landingData.Release);
+                    var intent = new Intent(this.Activity, typeof(ReleaseDetailsActivity));
+                    intent.PutExtra("release", data);
+                    StartActivity(intent);
+                }
+            };
+
+            // The cached list is already shown before this request starts; only a non-null
+            // response replaces it.
+            var response = await ServiceHelper.GetLandingData();
+            if (response != null)
+            {
+                data = JsonConvert.SerializeObject(response);
+
+                landingData = JsonConvert.DeserializeObject<LandingData>(data);
+                // A new adapter replaces the old one, so the click handler has to be attached
+                // again below.
+                adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
+                                            landingData.Featured, 
+                                            landingData.Genres, 
+                                            viewStats);
+
+                // Saving here updates the shared cache that the home screen also reads.
+                SettingsHelper.Save(Activity, data);
+
+                recyclerView.SetAdapter(adapter);
+                adapter.ItemClick += (sender, e) =>
+                {
+                    var data = JsonConvert.SerializeObject(landingData.Release);
+                    if (e.Position == 0)
+                    {
+                        var intent = new Intent(this.Activity, typeof(ReleaseDetailsActivity));
+                        intent.PutExtra("release", data);
+                        StartActivity(intent);
+                    }
+                };
+            }
+            else
+            {
+                Toast.MakeText(Activity, Resource.String.error_checking_for_updates, ToastLength.Short).Show();
+            }
+        }
+
+        public override async void OnResume()
+        {
+            base.OnResume();
+
+            // Waits until an adapter exists, because resume can run before the first load
+            // finishes.
+            if (recyclerView != null && recyclerView.GetAdapter() != null)
+            {
+                var stats = await Repository.GetUniqueViewStats(6);
+                var existingAdapter = recyclerView.GetAdapter() as MainAdapter;
+
+                if (existingAdapter != null && stats.Count > 0)
+                {
+                    existingAdapter.ViewStats = stats;
+                    existingAdapter.NotifyDataSetChanged();
+                }
+            }
+        }
+    }
+}

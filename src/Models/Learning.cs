@@ -1,0 +1,7 @@
+namespace Nordador.Models
+{
+	public class Learning
+	{
+		public Release Release { get; set; }
+	}
+}

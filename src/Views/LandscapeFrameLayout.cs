@@ -1,0 +1,30 @@
+using Android.Content;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using System;
+
+namespace Nordador.Views
+{
+    public class LandscapeFrameLayout : FrameLayout
+    {
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            heightMeasureSpec = Convert.ToInt32(widthMeasureSpec / 1.2307693f);
+
+            base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+        }
+
+        public LandscapeFrameLayout(Context context) : base(context)
+        {
+        }
+
+        public LandscapeFrameLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public LandscapeFrameLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+        {
+        }
+    }
+}
