@@ -345,7 +345,7 @@ namespace Nordador
         {
             if (result.ResponseCode == BillingResponseCode.Ok)
             {
-                billingClient.QueryPurchaseHistoryAsync("tv.uscreen.nordador.offer21646");
+                billingClient.QueryPurchaseHistoryAsync(BillingClient.SkuType.Subs, this);
             }
         }
 

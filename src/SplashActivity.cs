@@ -18,7 +18,7 @@ namespace Nordador
     {
         Locale locale;
 
-        protected override void OnCreate(Bundle savedInstanceState)
+        protected override async void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
 
@@ -28,6 +28,8 @@ namespace Nordador
             }
 
             PrintKeyHash();
+
+            await Nordador.Data.Repository.InitializeDatabase();
 
             try
             {

@@ -34,6 +34,23 @@ namespace Nordador.Adapters
         public event EventHandler<MainAdapterClickEventArgs> ItemClick;
         public event EventHandler<MainAdapterClickEventArgs> ItemLongClick;
 
+        /// <summary>
+        /// The featured release comes first and the recently watched list sits at index 2; the
+        /// language is the "locale" preference.
+        /// </summary>
+        public MainAdapter(Activity activity, bool darkMode, Release featured, List<Genre> genres, List<ViewStat> stats)
+            : this(BuildItems(featured, genres, stats), Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(activity).GetString("locale", "en"), activity)
+        {
+        }
+
+        static object[] BuildItems(Release featured, List<Genre> genres, List<ViewStat> stats)
+        {
+            var data = new List<object> { featured };
+            data.AddRange(genres);
+            data.Insert(Math.Min(2, data.Count), stats);
+            return data.ToArray();
+        }
+
         public MainAdapter(object[] data, string lang, Activity activity)
         {
             items = data;

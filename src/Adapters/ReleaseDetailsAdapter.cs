@@ -125,9 +125,9 @@ namespace Nordador.Adapters
 
                 holder.ReleaseDateView.Text = $"{context.Resources.GetString(Resource.String.release_year)}: {release.ReleaseDate.Year}";
 
-                // Info and promo videos do not count, so the play area is shown only when the
+                // Trailer and promo videos do not count, so the play area is shown only when the
                 // title has at least one real episode.
-                if (release.Channels.Where(x => x.ChannelType != ReleaseChannelType.Info && x.ChannelType != ReleaseChannelType.Promo).SelectMany(x => x.Videos).FirstOrDefault() == null)
+                if (release.Channels.Where(x => x.ChannelType != ReleaseChannelType.Trailer && x.ChannelType != ReleaseChannelType.Promo).SelectMany(x => x.Videos).FirstOrDefault() == null)
                 {
                     var ll = holder.PlayIcon.Parent as View;
                     ll.Visibility = ViewStates.Gone;
@@ -234,8 +234,8 @@ namespace Nordador.Adapters
 
                     var token = Data.SettingsHelper.GetToken(context);
 
-                    // Promo and info videos play with no login or subscription.
-                    if (video.ReleaseChannel.ChannelType == ReleaseChannelType.Promo || video.ReleaseChannel.ChannelType == ReleaseChannelType.Info)
+                    // Promo and trailer videos play with no login or subscription.
+                    if (video.ReleaseChannel.ChannelType == ReleaseChannelType.Promo || video.ReleaseChannel.ChannelType == ReleaseChannelType.Trailer)
                     {
                         var intent = new Android.Content.Intent(context, typeof(PlayActivity));
                         intent.PutExtra("release", releaseData);
@@ -247,7 +247,7 @@ namespace Nordador.Adapters
 
                     // Any other video needs a login token first; the result returns through
                     // LOGIN_REQUEST_CODE.
-                    if (video.ReleaseChannel.ChannelType != ReleaseChannelType.Info && token == null)
+                    if (video.ReleaseChannel.ChannelType != ReleaseChannelType.Trailer && token == null)
                     {
                         var intent = new Android.Content.Intent(context, typeof(LoginActivity));
                         context.StartActivityForResult(intent, LOGIN_REQUEST_CODE);

@@ -22,7 +22,7 @@ namespace Nordador.Adapters
     /// Binds one channel's videos, shows thumbnails, and offers HD or SD downloads only to
     /// authorized users for non-live videos.
     /// </summary>
-    public class VideosAdapter : RecyclerView.Adapter
+    public partial class VideosAdapter : RecyclerView.Adapter
     {
 
         Release release;
@@ -60,6 +60,7 @@ namespace Nordador.Adapters
             VideosAdapterViewHolder vh = viewHolder as VideosAdapterViewHolder;
 
             vh.TitleView.Text = video.Title;
+            BindDetails(vh, video);
 
             // Load the thumbnail image:
             if (channel.ChannelType == ReleaseChannelType.Trailer || channel.ChannelType == ReleaseChannelType.Promo)
@@ -100,11 +101,6 @@ namespace Nordador.Adapters
                 await ShowDownloadOptions(video);
             };
             vh.DownloadButton.Click += vh.DownloadClickHandler;
-        }
-
-        public override int ItemCount
-        {
-            get { return channel.Videos.Count; }
         }
 
         void OnClick(VideosAdapterClickEventArgs args)
@@ -253,7 +249,7 @@ namespace Nordador.Adapters
 
     }
 
-    public class VideosAdapterViewHolder : RecyclerView.ViewHolder
+    public partial class VideosAdapterViewHolder : RecyclerView.ViewHolder
     {
         public TextView TitleView { get; set; }
         public ImageView CoverView { get; set; }
@@ -265,6 +261,8 @@ namespace Nordador.Adapters
             CoverView = itemView.FindViewById<ImageView>(Resource.Id.coverView);
             TitleView = itemView.FindViewById<TextView>(Resource.Id.titleView);
             DownloadButton = itemView.FindViewById<ImageView>(Resource.Id.downloadButton);
+            DurationView = itemView.FindViewById<TextView>(Resource.Id.tv_video_duration);
+            EpisodeView = itemView.FindViewById<TextView>(Resource.Id.tv_video_episode);
             itemView.Click += (sender, e) => clickListener(new VideosAdapterClickEventArgs { View = itemView, Position = AdapterPosition });
             itemView.LongClick += (sender, e) => longClickListener(new VideosAdapterClickEventArgs { View = itemView, Position = AdapterPosition });
         }

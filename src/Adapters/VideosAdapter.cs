@@ -11,44 +11,10 @@ namespace Nordador.Adapters
     /// Lists the videos of one channel; release and authorized are kept so each row has what it
     /// needs to decide playback.
     /// </summary>
-    class VideosAdapter : RecyclerView.Adapter
+    partial class VideosAdapter
     {
-        public event EventHandler<VideosAdapterClickEventArgs> ItemClick;
-        public event EventHandler<VideosAdapterClickEventArgs> ItemLongClick;
-
-        Android.App.Activity context;
-        Release release;
-        ReleaseChannel channel;
-        bool authorized;
-
-        public VideosAdapter(Android.App.Activity context, Release release, ReleaseChannel channel, bool authorized)
+        void BindDetails(VideosAdapterViewHolder holder, Video video)
         {
-            this.release = release;
-            this.channel = channel;
-            this.context = context;
-            this.authorized = authorized;
-        }
-
-        // Create new views (invoked by the layout manager)
-        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
-        {
-            View itemView = LayoutInflater.From(parent.Context).
-                        Inflate(Resource.Layout.release_details_item_v, parent, false);
-
-            var vh = new VideosAdapterViewHolder(itemView, OnClick, OnLongClick);
-            return vh;
-        }
-
-        // Replace the contents of a view (invoked by the layout manager)
-        public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)
-        {
-            // Rows map directly onto channel.Videos, so the order on screen is the order in the
-            // channel.
-            var video = channel.Videos[position];
-
-            // Replace the contents of the view with that element
-            var holder = viewHolder as VideosAdapterViewHolder;
-            holder.TitleView.Text = video.Title;
             // Duration is shown as it arrives, inside brackets, for example "(42:10)".
             holder.DurationView.Text = "(" + video.Duration + ")";
 
@@ -77,32 +43,11 @@ namespace Nordador.Adapters
                 return 0;
             }
         }
-
-        void OnClick(VideosAdapterClickEventArgs args) => ItemClick?.Invoke(this, args);
-        void OnLongClick(VideosAdapterClickEventArgs args) => ItemLongClick?.Invoke(this, args);
     }
 
-    public class VideosAdapterViewHolder : RecyclerView.ViewHolder
+    public partial class VideosAdapterViewHolder
     {
-        public TextView TitleView { get; set; }
         public TextView DurationView { get; set; }
         public TextView EpisodeView { get; set; }
-
-        public VideosAdapterViewHolder(View itemView, Action<VideosAdapterClickEventArgs> clickListener,
-                            Action<VideosAdapterClickEventArgs> longClickListener) : base(itemView)
-        {
-            TitleView = itemView.FindViewById<TextView>(Resource.Id.tv_video_title);
-            DurationView = itemView.FindViewById<TextView>(Resource.Id.tv_video_duration);
-            EpisodeView = itemView.FindViewById<TextView>(Resource.Id.tv_video_episode);
-
-            itemView.Click += (sender, e) => clickListener(new VideosAdapterClickEventArgs { View = itemView, Position = base.AdapterPosition });
-            itemView.LongClick += (sender, e) => longClickListener(new VideosAdapterClickEventArgs { View = itemView, Position = base.AdapterPosition });
-        }
-    }
-
-    public class VideosAdapterClickEventArgs : EventArgs
-    {
-        public View View { get; set; }
-        public int Position { get; set; }
     }
 }

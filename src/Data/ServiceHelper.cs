@@ -20,7 +20,7 @@ namespace Nordador.Data
     /// </summary>
     public static class ServiceHelper
     {
-        private const string baseUrl = "https://api.streamhub.example";
+        private static string baseUrl => Environment.GetEnvironmentVariable("NORDADOR_API_URL") ?? "https://api.streamhub.example";
 
         /// <summary>
         /// Exchanges a Google-identified user for an API token. The provider is always sent as
@@ -53,7 +53,7 @@ namespace Nordador.Data
             return null;
         }
 
-        public static async Task<LandingData> GetGenres()
+        public static async Task<LandingData> GetLandingData()
         {
             var client = new RestClient(baseUrl);
 

@@ -36,6 +36,7 @@ namespace Nordador.Data
         private const string KEY_REFERRAL = "KEY_REFERRAL";
         private const string KEY_VIDEO_STRETCHED = "KEY_VIDEO_STRETCHED";
         private const string KEY_DOWNLOAD_NETWORK = "KEY_DOWNLOAD_NETWORK";
+        private const string KEY_DARK_MODE = "KEY_DARK_MODE";
 
         public static void SaveName(string name, Context context)
         {
@@ -193,6 +194,13 @@ namespace Nordador.Data
             var prefs = context.GetSharedPreferences(prefsFile, FileCreationMode.Private);
 
             return prefs.GetBoolean(KEY_VIDEO_STRETCHED, false);
+        }
+
+        public static bool GetDarkMode(Context context)
+        {
+            var prefs = context.GetSharedPreferences(prefsFile, FileCreationMode.Private);
+
+            return prefs.GetBoolean(KEY_DARK_MODE, false);
         }
 
         public static void SaveVideoStretched(bool videoStretched, Context context)

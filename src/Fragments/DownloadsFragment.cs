@@ -39,6 +39,7 @@ namespace Nordador.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            receiver = new DownloadsReceiver { Fragment = this };
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -60,7 +61,7 @@ namespace Nordador.Fragments
             var layoutManager = new LinearLayoutManager(Activity);
             recyclerView.SetLayoutManager(layoutManager);
 
-            var adapter = new DownloadsAdapter(Activity, downloads);
+            var adapter = new DownloadsAdapter(downloads, Activity);
             recyclerView.SetAdapter(adapter);
 
             adapter.ItemClick += (sender, e) =>

@@ -49,7 +49,7 @@ namespace Nordador.Fragments
             var data = SettingsHelper.GetData(Activity);
             var landingData = JsonConvert.DeserializeObject<LandingData>(data);
             var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity),
-                                            landingData.Featured, 
+                                            landingData.Release, 
                                             landingData.Genres,
                                             new List<ViewStat>());
             // The first adapter is built with an empty stats list so it can be constructed before
@@ -88,12 +88,12 @@ namespace Nordador.Fragments
                 data = JsonConvert.SerializeObject(response);
 
                 // Save here
-                SettingsHelper.Save(Activity, data);
+                SettingsHelper.SaveData(data, Activity);
 
                 landingData = JsonConvert.DeserializeObject<LandingData>(data);
                 // A new adapter replaces the old one, so the click handler has to be attached
                 // again below; the earlier handler stays on the discarded adapter.
-                adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), landingData.Featured, landingData.Genres, viewStats);
+                adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), landingData.Release, landingData.Genres, viewStats);
 
                 recyclerView.SetAdapter(adapter);
                 recyclerView.SetLayoutManager(mLayoutManager);

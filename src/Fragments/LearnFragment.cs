@@ -10,7 +10,6 @@ using Android.Content;
 using Nordador.Data;
 using RestSharp;
 using Newtonsoft.Json;
-using Nordador.ViewModels;
 using System.Collections.Generic;
 
 namespace Nordador.Fragments
@@ -47,7 +46,7 @@ namespace Nordador.Fragments
             // throws.
             var landingData = JsonConvert.DeserializeObject<LandingData>(data);
             var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
-                                            landingData.Featured,
+                                            landingData.Release,
                                             landingData.Genres,
                                             new List<ViewStat>());
             var viewStats = await Repository.GetUniqueViewStats(7);
@@ -78,12 +77,12 @@ namespace Nordador.Fragments
                 // A new adapter replaces the old one, so the click handler has to be attached
                 // again below.
                 adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
-                                            landingData.Featured, 
+                                            landingData.Release, 
                                             landingData.Genres, 
                                             viewStats);
 
                 // Saving here updates the shared cache that the home screen also reads.
-                SettingsHelper.Save(Activity, data);
+                SettingsHelper.SaveData(data, Activity);
 
                 recyclerView.SetAdapter(adapter);
                 adapter.ItemClick += (sender, e) =>

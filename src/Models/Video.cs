@@ -37,5 +37,11 @@ namespace Nordador.Models
 		public string HlsPlaylist { get; set; }
 
 		public List<VideoFile> VideoFiles { get; set; }
+
+		public string Duration { get; set; }
+
+		public int EpisodeNumber { get; set; } = -1;
+
+		public int Ranking { get; set; } = -1;
 	}
 }

@@ -63,6 +63,11 @@ namespace Nordador.Services
             }
         }
 
+        public override void OnNewToken(string token)
+        {
+            SettingsHelper.SaveDeviceToken(token, this);
+        }
+
         async Task SendNotification(Release release)
         {
             var releaseData = JsonConvert.SerializeObject(release);
