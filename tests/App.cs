@@ -36,6 +36,14 @@ namespace Nordador.Tests
             return device;
         }
 
+        /// <summary>A later run on the same device: its data folder stays, the host launches SplashActivity again.</summary>
+        public static Device Relaunch()
+        {
+            var device = Device.Boot(typeof(SplashActivity).Assembly);
+            device.Launch();
+            return device;
+        }
+
         /// <summary>Signs the account in with the server as LoginActivity does, saving token, name and e-mail.</summary>
         public static string SignIn(Device device, string email, bool subscribed = false)
         {
