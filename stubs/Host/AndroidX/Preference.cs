@@ -42,10 +42,19 @@ namespace AndroidX.Preference
         public Context Context { get; }
         public string Key { get; }
         public string Title { get; set; }
-        public string Summary { get; set; }
+        /// <summary>As on Android, a new summary shows on the preference's row at once.</summary>
+        public string Summary
+        {
+            get => summary;
+            set { summary = value; if (row != null) row.Text = RowText; }
+        }
         public int LayoutResource { get; set; }
 
         public event EventHandler PreferenceClick;
+
+        string summary;
+        TextView row;
+        string RowText => Title + (Summary != null ? " — " + Summary : "");
 
         public virtual void OnBindViewHolder(PreferenceViewHolder holder) { }
 
@@ -60,7 +69,7 @@ namespace AndroidX.Preference
                 OnBindViewHolder(new PreferenceViewHolder(view));
                 return view;
             }
-            var row = new TextView(Context, null) { DebugName = Key, Text = Title + (Summary != null ? " — " + Summary : "") };
+            row = new TextView(Context, null) { DebugName = Key, Text = RowText };
             row.Click += (sender, e) => Click();
             return row;
         }
