@@ -31,7 +31,7 @@ namespace Nordador.Tests
 
             device.TapRow("rv_releases", 2);
             Assert.IsType<PlayActivity>(device.Top);
-            Assert.EndsWith("/published/jirani_s1e3/", Player(device).MediaSource.Uri.ToString());
+            Assert.EndsWith("/published/jirani_s1e3/playlist.m3u8", Player(device).MediaSource.Uri.ToString());
             device.NoCrash();
         }
 
