@@ -20,9 +20,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public LayoutManager Layout { get; private set; }
-
-        public void SetLayoutManager(LayoutManager layout) => Layout = layout;
+        public void SetLayoutManager(LayoutManager layout) { }
 
         public Adapter GetAdapter() => adapter;
 
@@ -83,20 +81,15 @@ namespace AndroidX.RecyclerView.Widget
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
         public const int Horizontal = 0;
-        public const int Vertical = 1;
 
-        public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
+        public LinearLayoutManager(Context context) { }
 
-        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
-
-        public int Orientation { get; }
+        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { }
     }
 
     public class GridLayoutManager : LinearLayoutManager
     {
-        public GridLayoutManager(Context context, int spanCount) : base(context) { SpanCount = spanCount; }
-
-        public int SpanCount { get; }
+        public GridLayoutManager(Context context, int spanCount) : base(context) { }
     }
 }
 
@@ -171,7 +164,7 @@ namespace AndroidX.Core.App
             public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
             public Builder SetDefaults(int defaults) => this;
-            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) { notification.HasLargeIcon = icon != null; return this; }
+            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => this;
             public Builder SetStyle(Style style) => this;
             public Notification Build() => notification;
         }

@@ -7,7 +7,7 @@ using Android.Host;
 
 namespace Android.BillingClient.Api
 {
-    public enum BillingResponseCode { Ok = 0, Error = 6 }
+    public enum BillingResponseCode { Ok = 0 }
 
     public class BillingResult : Java.Lang.Object
     {

@@ -6,7 +6,7 @@ using Android.Host;
 
 namespace Xamarin.Essentials
 {
-    public enum BrowserLaunchMode { SystemPreferred = 0, External = 1 }
+    public enum BrowserLaunchMode { SystemPreferred = 0 }
 
     public static class Platform
     {

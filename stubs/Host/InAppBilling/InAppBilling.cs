@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Plugin.InAppBilling
 {
-    public enum ItemType { InAppPurchase, Subscription }
+    public enum ItemType { Subscription }
 
     public class InAppBillingPurchaseException : Exception
     {

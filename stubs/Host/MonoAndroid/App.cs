@@ -11,7 +11,7 @@ using Android.Views;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
@@ -47,7 +47,6 @@ namespace Android.App
 
         public Intent Intent { get => intent; set => intent = value; }
         public Window Window { get; } = new Window();
-        public bool IsFinishing => finishing;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -121,7 +120,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000, UpdateCurrent = 0x8000000 }
+    public enum PendingIntentFlags { OneShot = 0x40000000 }
 
     public enum NotificationImportance { Default = 3 }
 
@@ -142,7 +141,6 @@ namespace Android.App
         public string Title { get; set; }
         public string Text { get; set; }
         public PendingIntent ContentIntent { get; set; }
-        public bool HasLargeIcon { get; set; }
 
         public override string ToString() => $"{Title}: {Text}";
     }
@@ -158,9 +156,9 @@ namespace Android.App
         public void Notify(int id, Notification notification) => Posted[id] = notification;
     }
 
-    public enum DownloadStatus { Pending = 1, Running = 2, Paused = 4, Successful = 8, Failed = 16 }
+    public enum DownloadStatus { Pending = 1, Running = 2, Successful = 8, Failed = 16 }
 
-    public enum DownloadVisibility { Visible = 0, VisibleNotifyCompleted = 1 }
+    public enum DownloadVisibility { Visible = 0 }
 
     [Flags]
     public enum DownloadNetwork { Mobile = 1, Wifi = 2 }

@@ -21,7 +21,6 @@ namespace Android.Content
         public virtual string PackageName => Device.Current.Package;
         public virtual Android.Content.PM.PackageManager PackageManager => Device.Current.PackageManager;
         public virtual ContentResolver ContentResolver => Device.Current.ContentResolver;
-        public virtual Context ApplicationContext => Device.Current.Context;
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => Device.Current.GetPreferences(name);
 
@@ -36,8 +35,6 @@ namespace Android.Content
             Directory.CreateDirectory(path);
             return new Java.IO.File(path);
         }
-
-        public string GetString(int resId) => Resources.GetString(resId);
 
         public virtual void StartActivity(Intent intent) => Device.Current.StartActivity(this, intent, -1);
 
@@ -111,11 +108,10 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, bool value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, long value) { Extras[name] = value; return this; }
-        public Intent PutExtra(string name, int value) { Extras[name] = value; return this; }
 
         public string GetStringExtra(string name) => Extras.TryGetValue(name, out var v) ? v as string : null;
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => Extras.TryGetValue(name, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : defaultValue;
+        public long GetLongExtra(string name, long defaultValue) => Extras.TryGetValue(name, out var v) && v is long l ? l : defaultValue;
 
         public override string ToString() => $"Intent {{ {Action ?? Component?.Name} {Data} {string.Join(" ", Extras.Select(e => e.Key + "=" + e.Value))} }}";
     }
@@ -264,7 +260,7 @@ namespace Android.Content.PM
 {
     public enum PackageInfoFlags { Signatures = 64 }
 
-    public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
 
     public class Signature : Java.Lang.Object
     {

@@ -26,7 +26,7 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { N = 24, O = 26, P = 28 }
+    public enum BuildVersionCodes { O = 26, P = 28 }
 
     public static class Build
     {
@@ -97,12 +97,12 @@ namespace Android.Util
         public float Density { get; set; } = 2.625f;
     }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1 }
+    public enum ComplexUnitType { Dip = 1 }
 
     public static class TypedValue
     {
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
-            => unit == ComplexUnitType.Dip ? value * metrics.Density : value;
+            => value * metrics.Density;
     }
 }
 
@@ -152,7 +152,7 @@ namespace Android.Net
         public override string ToString() => value;
     }
 
-    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
+    public enum ConnectivityType { Wifi = 1 }
 
     public class Network : Java.Lang.Object { }
 
@@ -173,7 +173,7 @@ namespace Android.Net
 
 namespace Android.Telephony
 {
-    public enum PhoneType { None = 0, Gsm = 1, Cdma = 2 }
+    public enum PhoneType { Gsm = 1, Cdma = 2 }
 
     /// <summary>Answers the SIM country that a driver sets on the device (none by default).</summary>
     public class TelephonyManager : Java.Lang.Object

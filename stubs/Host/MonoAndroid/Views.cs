@@ -50,7 +50,6 @@ namespace Android.Views
         public bool Focusable { get; set; }
         public int Width { get; }
         public int Height { get; }
-        public ViewOutlineProvider OutlineProvider { get; set; }
         /// <summary>Name of the drawable last set as background (shown on the printed screen).</summary>
         public string BackgroundName { get; private set; }
         /// <summary>Name shown for a view without an id (preference rows, menu items).</summary>
@@ -181,7 +180,7 @@ namespace Android.Widget
 {
     using Android.Views;
 
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Short = 0 }
 
     public class Toast : Java.Lang.Object
     {
@@ -211,11 +210,6 @@ namespace Android.Widget
     public class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class TextView : View
