@@ -131,16 +131,11 @@ namespace Android.Host
                         Remove(above, false);
             }
             var previous = Top;
-            var activity = (Activity)Activator.CreateInstance(intent.Component);
-            activity.Intent = intent;
-            activity.caller = requestCode >= 0 ? caller : null;
-            activity.requestCode = requestCode;
+            var activity = New(intent.Component, intent, requestCode >= 0 ? caller : null, requestCode);
             if (previous != null && previous.resumed)
                 previous.PerformPause();
             Stack.Add(activity);
-            activity.Attach(Context);
-            activity.PerformCreate();
-            activity.PerformStart();
+            CreateAndStart(activity);
             activity.PerformResume();
             if (previous != null && Stack.Contains(previous))
             {
@@ -163,12 +158,8 @@ namespace Android.Host
             if (!Stack.Contains(activity))
                 return;
             var wasTop = Top == activity;
-            if (activity.resumed)
-                activity.PerformPause();
-            activity.PerformStop();
-            activity.PerformDestroy();
+            TearDown(activity);
             Stack.Remove(activity);
-            Dialogs.RemoveAll(d => d.Owner == activity);
             if (deliverResult && activity.caller != null && Stack.Contains(activity.caller))
                 activity.caller.PerformActivityResult(activity.requestCode, activity.resultCode, activity.resultData);
             if (wasTop && Top != null && !Top.resumed && !Top.finishing)
@@ -180,23 +171,39 @@ namespace Android.Host
 
         public void Recreate(Activity activity) => Loop.Post(() =>
         {
-            var index = Stack.IndexOf(activity);
+            TearDown(activity);
+            var fresh = New(activity.GetType(), activity.Intent, activity.caller, activity.requestCode);
+            Stack[Stack.IndexOf(activity)] = fresh;
+            CreateAndStart(fresh);
+            if (fresh == Top)
+                fresh.PerformResume();
+        });
+
+        static Activity New(Type type, Intent intent, Activity caller, int requestCode)
+        {
+            var activity = (Activity)Activator.CreateInstance(type);
+            activity.Intent = intent;
+            activity.caller = caller;
+            activity.requestCode = requestCode;
+            return activity;
+        }
+
+        void CreateAndStart(Activity activity)
+        {
+            activity.Attach(Context);
+            activity.PerformCreate();
+            activity.PerformStart();
+        }
+
+        /// <summary>Pauses (when resumed), stops and destroys the activity, closing its dialogs.</summary>
+        void TearDown(Activity activity)
+        {
             if (activity.resumed)
                 activity.PerformPause();
             activity.PerformStop();
             activity.PerformDestroy();
             Dialogs.RemoveAll(d => d.Owner == activity);
-            var fresh = (Activity)Activator.CreateInstance(activity.GetType());
-            fresh.Intent = activity.Intent;
-            fresh.caller = activity.caller;
-            fresh.requestCode = activity.requestCode;
-            Stack[index] = fresh;
-            fresh.Attach(Context);
-            fresh.PerformCreate();
-            fresh.PerformStart();
-            if (fresh == Top)
-                fresh.PerformResume();
-        });
+        }
 
         public void SendBroadcast(Intent intent) => Loop.Post(() =>
         {
