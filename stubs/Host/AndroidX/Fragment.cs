@@ -94,27 +94,21 @@ namespace AndroidX.Fragment.App
             fragment.Tag = tag;
             Added.Add(fragment);
             fragment.OnCreate(null);
-            if (fragment is DialogFragment dialogFragment)
+            // A dialog fragment's view has no container: it shows in its own dialog.
+            var dialogFragment = fragment as DialogFragment;
+            var container = dialogFragment == null ? activity.FindViewById<ViewGroup>(containerId) : null;
+            var view = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
+            fragment.View = view;
+            if (view != null)
             {
-                var view = fragment.OnCreateView(LayoutInflater.From(activity), null, null);
-                fragment.View = view;
-                dialogFragment.dialog = new FragmentDialog(dialogFragment);
-                if (view != null)
-                    fragment.OnViewCreated(view, null);
-                fragment.OnActivityCreated(null);
-                dialogFragment.dialog.Show();
+                container?.AddView(view);
+                fragment.OnViewCreated(view, null);
             }
-            else
+            fragment.OnActivityCreated(null);
+            if (dialogFragment != null)
             {
-                var container = activity.FindViewById<ViewGroup>(containerId);
-                var view = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
-                fragment.View = view;
-                if (view != null)
-                {
-                    container.AddView(view);
-                    fragment.OnViewCreated(view, null);
-                }
-                fragment.OnActivityCreated(null);
+                dialogFragment.dialog = new FragmentDialog(dialogFragment);
+                dialogFragment.dialog.Show();
             }
             if (activity.resumed)
                 fragment.OnResume();
