@@ -98,9 +98,23 @@ namespace Android.Host
 
         public AndroidX.AppCompat.App.AlertDialog Dialog => Dialogs.OfType<AndroidX.AppCompat.App.AlertDialog>().LastOrDefault();
 
-        public void Press(string button) => Do(() => Dialog.Press(button));
+        AndroidX.AppCompat.App.AlertDialog OpenDialog => Dialog ?? throw new InvalidOperationException("No dialog is open");
 
-        public void ChooseItem(int position) => Do(() => Dialog.Choose(position));
+        public void Press(string button)
+        {
+            var dialog = OpenDialog;
+            if (!dialog.buttons.ContainsKey(button))
+                throw new InvalidOperationException($"The dialog has no {button} button");
+            Do(() => dialog.Press(button));
+        }
+
+        public void ChooseItem(int position)
+        {
+            var dialog = OpenDialog;
+            if (dialog.Items == null || position < 0 || position >= dialog.Items.Count)
+                throw new InvalidOperationException($"The dialog has no item {position}");
+            Do(() => dialog.Choose(position));
+        }
 
         public void Back() => Do(() =>
         {
@@ -115,11 +129,26 @@ namespace Android.Host
 
         public void CancelSignIn() => Do(() => SignInResult(null));
 
-        public void ProgressDownload(long id, long bytes, long total) => Do(() => DownloadManager.Progress(id, bytes, total));
+        DownloadManager.Request Download(long id) => DownloadManager.Requests.SingleOrDefault(r => r.Id == id)
+            ?? throw new InvalidOperationException($"The download manager holds no download {id}");
 
-        public void CompleteDownload(long id) => Do(() => DownloadManager.Finish(id, true));
+        public void ProgressDownload(long id, long bytes, long total)
+        {
+            var request = Download(id);
+            Do(() => DownloadManager.Progress(request, bytes, total));
+        }
 
-        public void FailDownload(long id) => Do(() => DownloadManager.Finish(id, false));
+        public void CompleteDownload(long id)
+        {
+            var request = Download(id);
+            Do(() => DownloadManager.Finish(request, true));
+        }
+
+        public void FailDownload(long id)
+        {
+            var request = Download(id);
+            Do(() => DownloadManager.Finish(request, false));
+        }
 
         public void Push(IDictionary<string, string> data) => Do(() => MessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(data)));
 
@@ -128,16 +157,27 @@ namespace Android.Host
         public void Broadcast(Intent intent) => Do(() => SendBroadcast(intent));
 
         /// <summary>Taps a posted notification: it goes away and its pending intent starts, as from outside the app.</summary>
-        public void TapNotification(int id) => Do(() =>
+        public void TapNotification(int id)
         {
-            var notification = NotificationManager.Posted[id];
+            if (!NotificationManager.Posted.TryGetValue(id, out var notification))
+                throw new InvalidOperationException($"No notification {id} is posted");
+            Do(() => Open(id, notification));
+        }
+
+        void Open(int id, Notification notification)
+        {
             NotificationManager.Posted.Remove(id);
             var intent = notification.ContentIntent.Intent;
             intent.AddFlags(ActivityFlags.NewTask);
             StartActivity(Context, intent, -1);
-        });
+        }
 
-        public void Navigate(string url) => Do(() => ((Android.Webkit.WebView)FindAll("webView").Single()).Navigate(url));
+        public void Navigate(string url)
+        {
+            var webView = FindAll("webView").OfType<Android.Webkit.WebView>().SingleOrDefault()
+                ?? throw new InvalidOperationException("No web view is on the screen");
+            Do(() => webView.Navigate(url));
+        }
 
         /// <summary>The screen as text: each visible view with its id, type and text, then dialogs and what happened since.</summary>
         public string Screen()
@@ -277,7 +317,7 @@ namespace Android.Host
                     if (args.Length > 2) intent.PutExtra(args[1], args[2]);
                     Broadcast(intent);
                     break;
-                case "wait": Do(null, TimeSpan.FromSeconds(double.Parse(args[0]))); break;
+                case "wait": Loop.RunUntilIdle(TimeSpan.FromSeconds(double.Parse(args[0])), stopWhenIdle: false); break;
                 default: throw new InvalidOperationException("unknown command; " + Commands);
             }
         }

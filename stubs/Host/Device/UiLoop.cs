@@ -39,9 +39,9 @@ namespace Android.Host
 
         /// <summary>
         /// Runs posted work until nothing is queued and no async-void operation is outstanding, or the timeout passes.
-        /// Returns true when it went idle.
+        /// Returns true when it went idle. With <paramref name="stopWhenIdle"/> false it runs for the whole timeout.
         /// </summary>
-        public bool RunUntilIdle(TimeSpan timeout)
+        public bool RunUntilIdle(TimeSpan timeout, bool stopWhenIdle = true)
         {
             var previous = Current;
             SetSynchronizationContext(this);
@@ -53,7 +53,7 @@ namespace Android.Host
                 {
                     if (queue.TryTake(out var action, 10))
                         Run(action);
-                    else if (Volatile.Read(ref outstanding) <= 0 && queue.Count == 0)
+                    else if (stopWhenIdle && Volatile.Read(ref outstanding) <= 0 && queue.Count == 0)
                         return true;
                 }
                 return false;

@@ -198,18 +198,16 @@ namespace Android.App
         }
 
         /// <summary>Driver: moves a download on to the given byte counts.</summary>
-        public void Progress(long id, long bytes, long total)
+        public void Progress(Request request, long bytes, long total)
         {
-            var request = Requests.Single(r => r.Id == id);
             request.Status = DownloadStatus.Running;
             request.BytesSoFar = bytes;
             request.TotalBytes = total;
         }
 
         /// <summary>Driver: finishes a download (writing its file) or fails it, then broadcasts the completion.</summary>
-        public void Finish(long id, bool success)
+        public void Finish(Request request, bool success)
         {
-            var request = Requests.Single(r => r.Id == id);
             if (success)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(request.Destination));
@@ -218,7 +216,7 @@ namespace Android.App
             }
             request.Status = success ? DownloadStatus.Successful : DownloadStatus.Failed;
             var intent = new Intent(ActionDownloadComplete);
-            intent.PutExtra(ExtraDownloadId, id);
+            intent.PutExtra(ExtraDownloadId, request.Id);
             Device.Current.SendBroadcast(intent);
         }
 
