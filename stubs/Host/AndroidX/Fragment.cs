@@ -223,8 +223,6 @@ namespace AndroidX.AppCompat.App
         /// <summary>Driver: chooses a list item; the dialog closes.</summary>
         public void Choose(int position)
         {
-            if (position < 0 || position >= Items.Count)
-                throw new ArgumentOutOfRangeException(nameof(position));
             Dismiss();
             itemHandler?.Invoke(this, new DialogClickEventArgs(position));
         }
