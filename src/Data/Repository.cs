@@ -84,7 +84,11 @@ namespace Nordador.Data
 
             var item = await database.Table<Download>().Where(x => x.Id == downloadId).FirstOrDefaultAsync();
 
-            _ = await database.DeleteAsync(item);
+            // Both download receivers handle a failed download, so the other one may have removed it already.
+            if (item != null)
+            {
+                _ = await database.DeleteAsync(item);
+            }
         }
 
         public static async Task<ViewStat> GetLatestViewStat(long videoId)
