@@ -107,6 +107,18 @@ namespace Nordador.Tests
             Assert.Equal("file://" + file, Playing());
             device.Back();
 
+            // A row bound again (as the list refreshes or recycles it) asks once on delete.
+            var list = device.Find<AndroidX.RecyclerView.Widget.RecyclerView>("recyclerView");
+            device.Do(() =>
+            {
+                var row = (Nordador.Adapters.DownloadsAdapterViewHolder)list.GetAdapter().OnCreateViewHolder(list, 0);
+                list.GetAdapter().OnBindViewHolder(row, 0);
+                list.GetAdapter().OnBindViewHolder(row, 0);
+                row.DeleteButton.PerformClick();
+            });
+            Assert.Single(device.Dialogs);
+            device.Back();
+
             device.Tap("deletebutton");
             Assert.Equal(("Are you sure?", "Remove Mvua ya Alfajiri - Mvua ya Alfajiri - Part 1?"), (device.Dialog.Title, device.Dialog.Message));
             device.Press("positive");

@@ -1,7 +1,10 @@
 using Android.Content;
 using Android.Host;
+using Android.Views;
+using AndroidX.RecyclerView.Widget;
 using Com.Google.Android.Exoplayer2.UI;
 using Newtonsoft.Json;
+using Nordador.Adapters;
 using Nordador.Data;
 using Nordador.Models;
 using Xunit;
@@ -40,6 +43,25 @@ namespace Nordador.Tests
             var share = device.OutsideIntents.Single();
             Assert.Equal("android.intent.action.SEND", share.Action);
             Assert.Equal("Checkout this movie Mvua ya Alfajiri on Nordador", share.GetStringExtra("android.intent.extra.TITLE"));
+
+            // Holders bound again, as when scrolled back into view or recycled for a later row.
+            var release = ServiceHelper.GetRelease(1).Result;
+            release.Channels[0].Videos[0].Ranking = -1;
+            Open(device, release);
+            var (list, videos) = (device.Find<RecyclerView>("release_details_rv_videos"), device.Find<RecyclerView>("recyclerView"));
+            VideosAdapterViewHolder cell = null;
+            device.Do(() =>
+            {
+                var info = (ReleaseDetailsAdapterInfoViewHolder)list.GetAdapter().OnCreateViewHolder(list, 0);
+                list.GetAdapter().OnBindViewHolder(info, 0);
+                list.GetAdapter().OnBindViewHolder(info, 0);
+                info.ShareButton.PerformClick();
+                cell = (VideosAdapterViewHolder)videos.GetAdapter().OnCreateViewHolder(videos, 0);
+                videos.GetAdapter().OnBindViewHolder(cell, 0);
+                videos.GetAdapter().OnBindViewHolder(cell, 1);
+            });
+            Assert.Equal(2, device.OutsideIntents.Count);
+            Assert.Equal((ViewStates.Visible, "2."), (cell.EpisodeView.Visibility, cell.EpisodeView.Text));
             device.NoCrash();
         }
 

@@ -30,6 +30,7 @@ namespace Nordador.Adapters
         /// </summary>
         public List<Download> items;
         Context context;
+        static Picasso picasso;
 
 
         public event EventHandler<DownloadsAdapterClickEventArgs> ItemClick;
@@ -52,8 +53,8 @@ namespace Nordador.Adapters
             return vh;
         }
         /// <summary>
-        /// Runs again every time a recycled row is bound to a position, so anything attached here
-        /// gets attached once per bind.
+        /// Runs again every time a recycled row is bound to a position, so a handler attached here
+        /// must replace the one of the earlier bind.
         /// </summary>
         public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)
         {
@@ -68,11 +69,15 @@ namespace Nordador.Adapters
             
 
 
-            // A new Picasso instance with its own OkHttp downloader is built for every bind. The
-            // placeholder shows until the image arrives.
-            Picasso.Builder builder = new Picasso.Builder(holder.CoverView.Context);
-            builder.Downloader(new Square.Picasso.OkHttp3Downloader(holder.CoverView.Context));
-            builder.Build().Load(thumbnailUrl).Placeholder(Resource.Drawable.oldhorror).Into(holder.CoverView);
+            // One Picasso instance with its own OkHttp downloader is built on the first bind and
+            // kept for later ones. The placeholder shows until the image arrives.
+            if (picasso == null)
+            {
+                Picasso.Builder builder = new Picasso.Builder(holder.CoverView.Context);
+                builder.Downloader(new Square.Picasso.OkHttp3Downloader(holder.CoverView.Context));
+                picasso = builder.Build();
+            }
+            picasso.Load(thumbnailUrl).Placeholder(Resource.Drawable.oldhorror).Into(holder.CoverView);
             
             // Completed rows hide the size text and progress bar. Unfinished rows must set both
             // back to visible, because a recycled holder may have hidden them.
@@ -115,9 +120,11 @@ namespace Nordador.Adapters
                
             }
 
-            // A new handler is added on every bind and old ones are never removed, so a recycled
-            // row's button carries one handler per earlier bind.
-            holder.DeleteButton.Click += async (object sender, System.EventArgs e) =>
+            // The previous handler is detached before attaching a new one, so a recycled row's
+            // button deletes only the item it shows now.
+            if (holder.DeleteClickHandler != null)
+                holder.DeleteButton.Click -= holder.DeleteClickHandler;
+            holder.DeleteClickHandler = async (object sender, System.EventArgs e) =>
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(context, Resource.Style.MyAlertDialogStyle);
                 builder.SetTitle(Resource.String.are_you_sure);
@@ -163,7 +170,7 @@ namespace Nordador.Adapters
 
                 builder.Create().Show();
             };
-            
+            holder.DeleteButton.Click += holder.DeleteClickHandler;
         }
         
 
@@ -198,6 +205,7 @@ namespace Nordador.Adapters
         public ProgressBar ProgressBar { get; set; }
         public ImageView DeleteButton { get; set; }
         public ImageView PlayIcon { get; set; }
+        public EventHandler DeleteClickHandler { get; set; }
         
         /// <summary>
         /// Click events report AdapterPosition, which is read when the click happens rather than

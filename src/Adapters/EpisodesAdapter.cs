@@ -13,6 +13,7 @@ namespace Nordador.Adapters
     class EpisodesAdapter : RecyclerView.Adapter
     {
         List<Video> items;
+        static Square.Picasso.Picasso picasso;
 
         public event EventHandler<EpisodesAdapterClickEventArgs> ItemClick;
         public event EventHandler<EpisodesAdapterClickEventArgs> ItemLongClick;
@@ -47,11 +48,15 @@ namespace Nordador.Adapters
             var thumbnailUrl = "https://cdn.streamhub.example/thumbnails/" + item.Filename + "_thumb_720p_00003.png";
 
 
-            // A new Picasso instance with an OkHttp downloader is built on every bind. There is no
-            // placeholder, so a recycled row can briefly show the previous image.
-            Square.Picasso.Picasso.Builder builder = new Square.Picasso.Picasso.Builder(holder.CoverView.Context);
-            builder.Downloader(new Square.Picasso.OkHttp3Downloader(holder.CoverView.Context));
-            builder.Build().Load(thumbnailUrl).Into(holder.CoverView);
+            // One Picasso instance with an OkHttp downloader is built on the first bind and kept.
+            // There is no placeholder, so a recycled row can briefly show the previous image.
+            if (picasso == null)
+            {
+                Square.Picasso.Picasso.Builder builder = new Square.Picasso.Picasso.Builder(holder.CoverView.Context);
+                builder.Downloader(new Square.Picasso.OkHttp3Downloader(holder.CoverView.Context));
+                picasso = builder.Build();
+            }
+            picasso.Load(thumbnailUrl).Into(holder.CoverView);
             
         }
         public override int ItemCount

@@ -43,8 +43,8 @@ namespace Nordador.Adapters
             var holder = viewHolder as RecentsAdapterViewHolder;
             // Each view record must carry its release; a null Release throws while binding.
             holder.TitleView.Text = item.Release.Title;
-            // With no covers the image is left as it is, so a recycled row can keep the previous
-            // title's picture.
+            // With no covers the placeholder is loaded, so a recycled row does not keep the
+            // previous title's picture.
             if (item.Release.Covers.Count > 0)
             {
                 // A portrait cover is preferred because this row layout is tall; otherwise the
@@ -70,6 +70,12 @@ namespace Nordador.Adapters
                         .Placeholder(Resource.Drawable.placeholder_rectangle)
                         .Into(holder.ScreenshotView);
                 }
+            }
+            else
+            {
+                Picasso.With(holder.ScreenshotView.Context)
+                    .Load(Resource.Drawable.placeholder_rectangle)
+                    .Into(holder.ScreenshotView);
             }
         }
 

@@ -45,6 +45,7 @@ namespace Nordador.Adapters
         public SimpleExoPlayer player;
         Video trailer;
         bool authorized;
+        static Picasso picasso;
 
         public ReleaseDetailsAdapter(Android.App.Activity context, Release release, List<ReleaseChannel> channels)
         {
@@ -154,11 +155,14 @@ namespace Nordador.Adapters
                         cover = release.Covers[0];
                     }
 
-                    // A new Picasso with an OkHttp downloader is built on every bind of this row
-                    // instead of using the shared instance.
-                    var builder = new Picasso.Builder(holder.CoverView.Context);
-                    builder.Downloader(new OkHttp3Downloader(holder.CoverView.Context));
-                    var picasso = builder.Build();
+                    // A Picasso with an OkHttp downloader is built on the first bind of this row
+                    // and kept for later binds.
+                    if (picasso == null)
+                    {
+                        var builder = new Picasso.Builder(holder.CoverView.Context);
+                        builder.Downloader(new OkHttp3Downloader(holder.CoverView.Context));
+                        picasso = builder.Build();
+                    }
 
                     picasso
                     .Load("https://cdn.media.example/media/covers/" + cover.Thumbnail)
@@ -193,9 +197,11 @@ namespace Nordador.Adapters
                     player.Prepare(media);
                 }
 
-                // The handlers are added on every bind, so an info row bound several times shares
-                // several times per tap.
-                holder.ShareButton.Click += async (sender, e) =>
+                // The previous share handler is detached first, so an info row bound several times
+                // shares once per tap.
+                if (holder.ShareClickHandler != null)
+                    holder.ShareButton.Click -= holder.ShareClickHandler;
+                holder.ShareClickHandler = async (sender, e) =>
                 {
                     var message = new ShareTextRequest
                     {
@@ -204,6 +210,7 @@ namespace Nordador.Adapters
                     };
                     await Share.RequestAsync(message);
                 };
+                holder.ShareButton.Click += holder.ShareClickHandler;
 
                 holder.DownloadButton.Click += async (sender, e) =>
                 {
@@ -334,6 +341,7 @@ namespace Nordador.Adapters
         public ImageView ShareButton { get; set; }
         public PlayerView PlayerView { get; set; }
         public ImageView PlayIcon { get; set; }
+        public EventHandler ShareClickHandler { get; set; }
 
         public ReleaseDetailsAdapterInfoViewHolder(View itemView, Action<ReleaseDetailsAdapterClickEventArgs> clickListener,
                             Action<ReleaseDetailsAdapterClickEventArgs> longClickListener) : base(itemView)

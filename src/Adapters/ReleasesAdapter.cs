@@ -56,8 +56,7 @@ namespace Nordador.Adapters
             if (release.Covers.Count > 0)
             {
                 // Prefers a portrait cover; when none exists the first cover of any orientation is
-                // used instead, and a release with no covers leaves whatever image the recycled
-                // view last held.
+                // used instead, and a release with no covers gets the empty cover below.
                 var cover = release.Covers.FirstOrDefault(x => x.Orientation == Orientation.Portrait);
 
                 if (cover != null)
@@ -76,6 +75,10 @@ namespace Nordador.Adapters
                         .Placeholder(Resource.Drawable.background_empty_cover)
 						.Into(vh.CoverView);
                 }
+            }
+            else
+            {
+                Picasso.With(context).Load(Resource.Drawable.background_empty_cover).Into(vh.CoverView);
             }
 
             // Reset first because view holders are recycled; without it a cell reused from a

@@ -164,9 +164,9 @@ namespace Nordador.Adapters
 
                 if(filename.EndsWith(".mp4"))
                 {
-                    // Keeps only the text before the first dot, so "show.ep1.mp4" becomes "show".
+                    // Drops only the extension, so "show.ep1.mp4" becomes "show.ep1".
                     // Names without the extension are left whole.
-                    filename = filename.Split(".").First();
+                    filename = filename.Substring(0, filename.Length - ".mp4".Length);
                 }
 
                 var selected = adapter.GetItem(e.Which);

@@ -24,11 +24,12 @@ namespace Nordador.Adapters
             if (episode >= 0)
             {
                 holder.EpisodeView.Text = episode.ToString() + ".";
+                holder.EpisodeView.Visibility = ViewStates.Visible;
             }
             else
             {
-                // The label is hidden but never shown again, so a recycled holder that was hidden
-                // stays hidden for later rows that do have a number.
+                // The label is hidden here and shown again above, so a recycled holder that was
+                // hidden shows the number of a later row that has one.
                 holder.EpisodeView.Visibility = ViewStates.Invisible;
             }
         }

@@ -10,7 +10,7 @@ namespace Nordador.Views
     {
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            heightMeasureSpec = Convert.ToInt32(widthMeasureSpec / 1.2307693f);
+            heightMeasureSpec = MeasureSpec.MakeMeasureSpec(Convert.ToInt32(MeasureSpec.GetSize(widthMeasureSpec) / 1.2307693f), MeasureSpec.GetMode(widthMeasureSpec));
 
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
         }

@@ -13,6 +13,8 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
+    public enum MeasureSpecMode { Unspecified = 0, Exactly = 0x40000000, AtMost = unchecked((int)0x80000000) }
+
     [Flags]
     public enum WindowManagerFlags { LayoutNoLimits = 0x200 }
 
@@ -69,6 +71,16 @@ namespace Android.Views
         public void SetBackgroundResource(int resId) => BackgroundName = Device.Current.Res.Name(resId);
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { }
+
+        /// <summary>A measure spec packs the mode in the top two bits and the size in the rest.</summary>
+        public static class MeasureSpec
+        {
+            public static int GetSize(int measureSpec) => measureSpec & 0x3fffffff;
+
+            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xc0000000));
+
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3fffffff) | (int)mode;
+        }
 
         public virtual IEnumerable<View> Children => Enumerable.Empty<View>();
 
