@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Android.Host;
 using Nordador.Backend;
 using Nordador.Data;
@@ -54,6 +57,30 @@ namespace Nordador.Tests
             if (subscribed)
                 Server.GrantSubscription(email, "Monthly", DateTime.UtcNow.AddDays(30));
             return token;
+        }
+
+        /// <summary>Points the app at a loopback port that holds its requests until a test answers one.</summary>
+        public static TcpListener Stall()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Environment.SetEnvironmentVariable("NORDADOR_API_URL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            return listener;
+        }
+
+        /// <summary>Answers the oldest held request with this JSON body, late; the app goes back to the server.</summary>
+        public static void Answer(this TcpListener listener, string json)
+        {
+            Environment.SetEnvironmentVariable("NORDADOR_API_URL", Server.Url);
+            using (var client = listener.AcceptTcpClient())
+            {
+                var stream = client.GetStream();
+                stream.Read(new byte[65536], 0, 65536);
+                var body = Encoding.UTF8.GetBytes(json);
+                stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
+                stream.Write(body);
+            }
+            listener.Stop();
         }
 
         public static string Text(this Device device, string id, int index = 0) => device.Find<Android.Widget.TextView>(id, index).Text;

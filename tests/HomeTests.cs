@@ -75,6 +75,47 @@ namespace Nordador.Tests
         }
 
         [Fact]
+        public void LearnAndHomeWithNothingCachedShowTheServerCopy()
+        {
+            var device = App.NewDevice();
+            device.Launch();
+            Environment.SetEnvironmentVariable("NORDADOR_API_URL", "http://127.0.0.1:9");
+            device.TapRow("rv_languages", 0);
+            Environment.SetEnvironmentVariable("NORDADOR_API_URL", App.Server.Url);
+            device.Do(() => device.Top.StartActivity(typeof(LearnActivity)));
+            Assert.Equal(new[] { "Drama", "Recently watched", "Comedy", "Series", "Spiritual" }, Titles(device));
+            device.NoCrash();
+
+            SettingsHelper.SaveData(null, device.Context);
+            device = App.Relaunch();
+            Assert.Equal(new[] { "Drama", "Recently watched", "Comedy", "Series", "Spiritual" }, Titles(device));
+            device.NoCrash();
+        }
+
+        [Fact]
+        public void LeavingLearnOrHomeBeforeTheRefreshArrivesDoesNotCrash()
+        {
+            var device = App.Home();
+            var json = SettingsHelper.GetData(device.Context);
+            var stall = App.Stall();
+            device.Timeout = TimeSpan.FromSeconds(1);
+            device.Do(() => device.Top.StartActivity(typeof(LearnActivity)));
+            device.Back();
+            stall.Answer(json);
+            device.Do();
+            device.NoCrash();
+
+            stall = App.Stall();
+            device = Android.Host.Device.Boot(typeof(SplashActivity).Assembly);
+            device.Timeout = TimeSpan.FromSeconds(1);
+            device.Launch();
+            device.Back();
+            stall.Answer(json);
+            device.Do();
+            device.NoCrash();
+        }
+
+        [Fact]
         public void LearnShowsLandingScreenAndOpensFeatured()
         {
             var device = App.Home();

@@ -44,43 +44,50 @@ namespace Nordador.Fragments
         {
             base.OnActivityCreated(savedInstanceState);
 
-            // The cached landing data must already be saved before this screen opens; if nothing
-            // is cached, landingData is null and the adapter constructor call throws.
+            // Nothing is cached yet when the language choice could not load the landing data; the
+            // list then waits for the server copy below.
             var data = SettingsHelper.GetData(Activity);
-            var landingData = JsonConvert.DeserializeObject<LandingData>(data);
-            var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity),
-                                            landingData.Release, 
-                                            landingData.Genres,
-                                            new List<ViewStat>());
-            // The first adapter is built with an empty stats list so it can be constructed before
-            // the repository call returns; the real stats are set before it is attached.
+            var landingData = data == null ? null : JsonConvert.DeserializeObject<LandingData>(data);
+            // The first adapter is built with an empty stats list; the real stats are set before
+            // it is attached.
             var viewStats = await Repository.GetUniqueViewStats(7);
-            adapter.ViewStats = viewStats;
-            recyclerView.SetAdapter(adapter);
-
-            progressBar.Visibility = ViewStates.Gone;
-
-            adapter.ItemClick += (sender, e) =>
+            if (landingData != null)
             {
-                // Only the first row opens the release; clicks on other rows are ignored here.
-                if (e.Position == 0)
+                var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity),
+                                                landingData.Release, 
+                                                landingData.Genres,
+                                                new List<ViewStat>());
+                adapter.ViewStats = viewStats;
+                recyclerView.SetAdapter(adapter);
+
+                progressBar.Visibility = ViewStates.Gone;
+
+                adapter.ItemClick += (sender, e) =>
                 {
-                    if (landingData != null)
+                    // Only the first row opens the release; clicks on other rows are ignored here.
+                    if (e.Position == 0)
                     {
-                        var data = JsonConvert.SerializeObject(landingData.Release);
-                        var intent = new Intent(this.Activity, typeof(ReleaseDetailsActivity));
-                        intent.PutExtra("release", data);
-                        StartActivity(intent);
+                        if (landingData != null)
+                        {
+                            var data = JsonConvert.SerializeObject(landingData.Release);
+                            var intent = new Intent(this.Activity, typeof(ReleaseDetailsActivity));
+                            intent.PutExtra("release", data);
+                            StartActivity(intent);
+                        }
                     }
-                }
-            };
+                };
+            }
 
             mRecyclerView = recyclerView;
             mLayoutManager = new LinearLayoutManager(Activity);
+            recyclerView.SetLayoutManager(mLayoutManager);
 
             // The server refresh runs after the cached list is already shown, so the user sees
             // stale data rather than a spinner while it loads.
             var response = await ServiceHelper.GetLandingData();
+            // The screen may have been left while the request ran.
+            if (!IsAdded)
+                return;
             if (response != null)
             {
                 // The response is round-tripped through JSON so the string that is saved and the
@@ -93,10 +100,10 @@ namespace Nordador.Fragments
                 landingData = JsonConvert.DeserializeObject<LandingData>(data);
                 // A new adapter replaces the old one, so the click handler has to be attached
                 // again below; the earlier handler stays on the discarded adapter.
-                adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), landingData.Release, landingData.Genres, viewStats);
+                var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), landingData.Release, landingData.Genres, viewStats);
 
                 recyclerView.SetAdapter(adapter);
-                recyclerView.SetLayoutManager(mLayoutManager);
+                progressBar.Visibility = ViewStates.Gone;
 
                 adapter.ItemClick += (sender, e) =>
                 {

@@ -42,33 +42,40 @@ namespace Nordador.Fragments
             base.OnActivityCreated(savedInstanceState);
 
             var data = SettingsHelper.GetData(Activity);
-            // A missing cache leaves landingData null, and the adapter constructor call then
-            // throws.
-            var landingData = JsonConvert.DeserializeObject<LandingData>(data);
-            var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
-                                            landingData.Release,
-                                            landingData.Genres,
-                                            new List<ViewStat>());
+            // Nothing is cached on a first launch or after the app data is cleared; the list then
+            // waits for the server copy below.
+            var landingData = data == null ? null : JsonConvert.DeserializeObject<LandingData>(data);
             var viewStats = await Repository.GetUniqueViewStats(7);
-            adapter.ViewStats = viewStats;
-            
-            recyclerView.SetAdapter(adapter);
-            progressBar.Visibility = ViewStates.Gone;
-
-            adapter.ItemClick += (sender, e) =>
+            recyclerView.SetLayoutManager(new LinearLayoutManager(Activity));
+            if (landingData != null)
             {
-                if (e.Position == 0 && landingData != null)
+                var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
+                                                landingData.Release,
+                                                landingData.Genres,
+                                                new List<ViewStat>());
+                adapter.ViewStats = viewStats;
+            
+                recyclerView.SetAdapter(adapter);
+                progressBar.Visibility = ViewStates.Gone;
+
+                adapter.ItemClick += (sender, e) =>
                 {
-                    var data = JsonConvert.SerializeObject(landingData.Release);
-                    var intent = new Intent(this.Activity, typeof(ReleaseDetailsActivity));
-                    intent.PutExtra("release", data);
-                    StartActivity(intent);
-                }
-            };
+                    if (e.Position == 0 && landingData != null)
+                    {
+                        var data = JsonConvert.SerializeObject(landingData.Release);
+                        var intent = new Intent(this.Activity, typeof(ReleaseDetailsActivity));
+                        intent.PutExtra("release", data);
+                        StartActivity(intent);
+                    }
+                };
+            }
 
             // The cached list is already shown before this request starts; only a non-null
             // response replaces it.
             var response = await ServiceHelper.GetLandingData();
+            // The screen may have been left while the request ran.
+            if (!IsAdded)
+                return;
             if (response != null)
             {
                 data = JsonConvert.SerializeObject(response);
@@ -76,7 +83,7 @@ namespace Nordador.Fragments
                 landingData = JsonConvert.DeserializeObject<LandingData>(data);
                 // A new adapter replaces the old one, so the click handler has to be attached
                 // again below.
-                adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
+                var adapter = new MainAdapter(Activity, SettingsHelper.GetDarkMode(Activity), 
                                             landingData.Release, 
                                             landingData.Genres, 
                                             viewStats);
@@ -85,6 +92,7 @@ namespace Nordador.Fragments
                 SettingsHelper.SaveData(data, Activity);
 
                 recyclerView.SetAdapter(adapter);
+                progressBar.Visibility = ViewStates.Gone;
                 adapter.ItemClick += (sender, e) =>
                 {
                     var data = JsonConvert.SerializeObject(landingData.Release);

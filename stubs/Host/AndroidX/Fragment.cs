@@ -30,6 +30,14 @@ namespace AndroidX.Fragment.App
                 fragment.OnPause();
             base.PerformPause();
         }
+
+        /// <summary>As on Android, the fragments go with the activity: each is destroyed and detached (Activity null).</summary>
+        internal override void PerformDestroy()
+        {
+            foreach (var fragment in SupportFragmentManager.Added.ToList())
+                SupportFragmentManager.Remove(fragment);
+            base.PerformDestroy();
+        }
     }
 
     public class Fragment : Java.Lang.Object

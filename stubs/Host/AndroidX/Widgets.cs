@@ -11,16 +11,21 @@ using Android.Widget;
 namespace AndroidX.RecyclerView.Widget
 {
     /// <summary>
-    /// On SetAdapter and NotifyDataSetChanged it creates and binds a holder for every position, so every row is on
-    /// the screen.
+    /// On SetAdapter, SetLayoutManager and NotifyDataSetChanged it creates and binds a holder for every position, so
+    /// every row is on the screen; as on Android, no row is laid out without a layout manager.
     /// </summary>
     public class RecyclerView : ViewGroup
     {
         Adapter adapter;
+        LayoutManager layout;
 
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public void SetLayoutManager(LayoutManager layout) { }
+        public void SetLayoutManager(LayoutManager layout)
+        {
+            this.layout = layout;
+            Bind();
+        }
 
         public Adapter GetAdapter() => adapter;
 
@@ -35,7 +40,7 @@ namespace AndroidX.RecyclerView.Widget
         internal void Bind()
         {
             RemoveAllViews();
-            if (adapter == null)
+            if (adapter == null || layout == null)
                 return;
             for (int position = 0; position < adapter.ItemCount; position++)
             {
