@@ -50,6 +50,23 @@ namespace Nordador.Tests
         }
 
         [Fact]
+        public void AnEarlierSearchAnsweredLateLeavesTheNewerResults()
+        {
+            var device = App.Home();
+            device.Tap("action_search");
+            var mvua = Newtonsoft.Json.JsonConvert.SerializeObject(Nordador.Data.ServiceHelper.Search("mvua").Result);
+            var stall = App.Stall();
+            device.Timeout = TimeSpan.FromSeconds(1);
+            device.Type("searchView", "Mvua");
+            Environment.SetEnvironmentVariable("NORDADOR_API_URL", App.Server.Url);
+            device.Type("searchView", "Kicheko");
+            stall.Answer(mvua);
+            device.Do();
+            Assert.Equal(new[] { "kicheko_p_thumb.jpg" }, Covers(device));
+            device.NoCrash();
+        }
+
+        [Fact]
         public void GenreScreenShowsReleasesUnderSwahiliTitleAndOpensOne()
         {
             var device = App.Home("Kiswahili");

@@ -52,7 +52,7 @@ namespace Nordador.Fragments
                 searchView.Iconified = false;
             };
             // Each keystroke sends a request, and responses can come back out of order, so a
-            // slower earlier result can replace a newer one.
+            // result is shown only while its text is still the query.
             searchView.QueryTextChange += async (sender, e) =>
             {
                 Analytics.TrackEvent("Searched for item");
@@ -61,7 +61,7 @@ namespace Nordador.Fragments
 
                 var releases = response;
                 // A null result leaves the previous results and the hint as they are.
-                if (releases != null)
+                if (releases != null && e.NewText == searchView.Query)
                 {
                     tvHint.Visibility = ViewStates.Gone;
 
