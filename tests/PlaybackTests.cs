@@ -79,5 +79,15 @@ namespace Nordador.Tests
             Assert.InRange(Player(device).CurrentPosition, 7000, 12000);
             device.NoCrash();
         }
+
+        [Fact]
+        public void PlaybackEndingAnOpenStatKeepsItInTheRecentList()
+        {
+            App.Home();
+            var release = ServiceHelper.GetRelease(5).Result;
+            Repository.UpdateViewStat(release, release.Channels[0].Videos[1], 0).Wait();
+            Repository.UpdateViewStat(release, release.Channels[0].Videos[1], 7000).Wait();
+            Assert.Equal(7000, Assert.Single(Repository.GetUniqueViewStats(7).Result).EndPosition);
+        }
     }
 }

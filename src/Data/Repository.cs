@@ -151,7 +151,10 @@ namespace Nordador.Data
             if (item != null)
             {
                 item.EndPosition = endPosition;
-                // The WithChildren variant also writes the related Video and Release objects.
+                // The WithChildren variant also writes the related Video and Release objects, which
+                // the plain query above leaves empty.
+                item.Video = video;
+                item.Release = release;
                 await database.UpdateWithChildrenAsync(item);
             }
             else
