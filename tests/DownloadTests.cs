@@ -124,5 +124,22 @@ namespace Nordador.Tests
             Assert.Empty(Repository.GetDownloads().Result);
             device.NoCrash();
         }
+
+        [Fact]
+        public void NotificationOfTheLaterOfTwoCompletionsPlaysThatVideo()
+        {
+            var device = Details();
+            for (int i = 0; i < 2; i++)
+            {
+                device.Tap("downloadButton", i);
+                device.ChooseItem(1);
+                device.Back();
+            }
+            device.CompleteDownload(1);
+            device.CompleteDownload(2);
+            device.TapNotification(1);
+            Assert.Equal("file://" + device.DownloadManager.Requests[1].Destination, device.Find<PlayerView>("playerView").Player.MediaSource.Uri.ToString());
+            device.NoCrash();
+        }
     }
 }

@@ -134,9 +134,10 @@ namespace Nordador.Fragments
                         var q = new DownloadManager.Query();
                         q.SetFilterById(new long[] { download.Id });
                         var cur = dm.InvokeQuery(q);
-                        // The MoveToFirst result is not checked; if no row is found, the read
-                        // below throws and the catch stops all polling.
-                        cur.MoveToFirst();
+                        // If no row is found, the cursor is closed here, the read below throws
+                        // and the catch stops all polling.
+                        if (!cur.MoveToFirst())
+                            cur.Close();
                         var bytes_downloaded = cur.GetLong(cur.GetColumnIndex(DownloadManager.ColumnBytesDownloadedSoFar));
                         var bytes_total = cur.GetLong(cur.GetColumnIndex(DownloadManager.ColumnTotalSizeBytes));
                         cur.Close();
@@ -145,9 +146,8 @@ namespace Nordador.Fragments
                         download.TotalBytes = bytes_total;
 
                         // Reports completion when the byte counts match, whatever the status
-                        // column says; for example, 0 of 0 bytes before the size is known also
-                        // counts as done.
-                        if (bytes_total == bytes_downloaded)
+                        // column says; 0 of 0 bytes before the size is known does not count.
+                        if (bytes_total > 0 && bytes_total == bytes_downloaded)
                         { 
                             download.Completed = true;
                         }
@@ -270,8 +270,9 @@ namespace Nordador.Fragments
                 // ClearTop reuses an existing player activity rather than stacking a second one.
                 resultIntent.AddFlags(ActivityFlags.ClearTop);
 
-                // OneShot makes the pending intent usable only once.
-                var resultPendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.OneShot);
+                // OneShot makes the pending intent usable only once; UpdateCurrent gives a live one
+                // this download's extras.
+                var resultPendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
                 var channelId = "Downloads";
                 var channelName = context.Resources.GetString(Resource.String.notification_downloads);

@@ -75,7 +75,7 @@ namespace Nordador.Services
             var intent = new Intent(this, typeof(ReleaseDetailsActivity));
             intent.PutExtra("release", releaseData);
             intent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             if ((int)Build.VERSION.SdkInt >= 26)
@@ -129,7 +129,7 @@ namespace Nordador.Services
             var intent = new Intent(this, typeof(MainActivity));
             intent.PutExtra("announcement", content);
             intent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             if ((int)Build.VERSION.SdkInt >= 26)
@@ -169,7 +169,7 @@ namespace Nordador.Services
             var intent = new Intent(this, typeof(MainActivity));
             intent.PutExtra("paid", true);
             intent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             if ((int)Build.VERSION.SdkInt >= 26)

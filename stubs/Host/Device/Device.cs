@@ -71,6 +71,7 @@ namespace Android.Host
         public List<string> Toasts { get; } = new List<string>();
         /// <summary>Intents with no app class behind them (browser links, shares, the sign-in screen).</summary>
         public List<Intent> OutsideIntents { get; } = new List<Intent>();
+        internal List<PendingIntent> PendingIntents { get; } = new List<PendingIntent>();
         public List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers { get; } = new List<(BroadcastReceiver, IntentFilter, Context)>();
 
         public string SimCountry { get; set; }

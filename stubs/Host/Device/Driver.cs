@@ -167,6 +167,8 @@ namespace Android.Host
         void Open(int id, Notification notification)
         {
             NotificationManager.Posted.Remove(id);
+            if (notification.ContentIntent.Flags.HasFlag(PendingIntentFlags.OneShot))
+                PendingIntents.Remove(notification.ContentIntent);
             var intent = notification.ContentIntent.Intent;
             intent.AddFlags(ActivityFlags.NewTask);
             StartActivity(Context, intent, -1);

@@ -110,17 +110,37 @@ namespace Android.App
         public void Dismiss() => Device.Current.Dialogs.Remove(this);
     }
 
+    /// <summary>
+    /// As on Android, asking again for an intent that matches a live one (component, action, data and request code, not
+    /// extras) gives that one back, with the new extras only under UpdateCurrent; a one-shot one ends once it is sent.
+    /// </summary>
     public class PendingIntent : Java.Lang.Object
     {
-        PendingIntent(Intent intent) { Intent = intent; }
+        PendingIntent(Intent intent, int requestCode, PendingIntentFlags flags) { Intent = intent; RequestCode = requestCode; Flags = flags; }
 
         public Intent Intent { get; }
+        internal int RequestCode { get; }
+        internal PendingIntentFlags Flags { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            var live = Device.Current.PendingIntents;
+            var pending = live.FirstOrDefault(p => p.RequestCode == requestCode && p.Intent.Component == intent.Component
+                                                   && p.Intent.Action == intent.Action && p.Intent.Data?.ToString() == intent.Data?.ToString());
+            if (pending == null)
+                live.Add(pending = new PendingIntent(intent, requestCode, flags));
+            else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+            {
+                pending.Intent.Extras.Clear();
+                foreach (var extra in intent.Extras)
+                    pending.Intent.Extras[extra.Key] = extra.Value;
+            }
+            return pending;
+        }
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000 }
+    public enum PendingIntentFlags { OneShot = 0x40000000, UpdateCurrent = 0x08000000, Immutable = 0x04000000 }
 
     public enum NotificationImportance { Default = 3 }
 
