@@ -493,7 +493,8 @@ namespace Nordador.Data
         /// <summary>
         /// Builds landing data from the external programs API instead of the app's own server. It
         /// reads pages 1 through 5 only, so titles beyond page five never appear. A failed page is
-        /// skipped silently, and the results are still built from whatever pages succeeded.
+        /// skipped silently, and the results are still built from whatever pages succeeded; with
+        /// none, the result is null.
         /// </summary>
         public static async Task<LandingData> LoadData()
         {
@@ -520,8 +521,9 @@ namespace Nordador.Data
                 }
             }
 
-            // If every page fails, the list is empty and BuildData throws when it takes the first
-            // release.
+            // If every page fails, the load fails as a whole, as GetLandingData does.
+            if (releases.Count == 0)
+                return null;
             return BuildData(releases);
         }
 
