@@ -102,9 +102,10 @@ namespace Nordador.Tests
 
             Assert.True(Authorized(device));
             Assert.IsType<ProfileActivity>(device.Top);
-            Assert.Equal("Payment: Your payment was received", device.NotificationManager.Posted[0].ToString());
+            var posted = device.NotificationManager.Posted.Single();
+            Assert.Equal("Payment: Your payment was received", posted.Value.ToString());
 
-            device.TapNotification(0);
+            device.TapNotification(posted.Key);
             Assert.IsType<MainActivity>(device.Top);
             Assert.Equal("Payment", device.Dialog.Title);
             Assert.Equal("Thank you! Your subscription is active.", device.Dialog.Message);
@@ -117,9 +118,10 @@ namespace Nordador.Tests
             var device = App.Home("Kiswahili");
             device.Push(new Dictionary<string, string> { ["announcement"] =
                 "{\"Id\":1,\"EnglishTitle\":\"News\",\"EnglishMessage\":\"New films\",\"SwahiliTitle\":\"Habari\",\"SwahiliMessage\":\"Filamu mpya\"}" });
-            Assert.Equal("Habari: Filamu mpya", device.NotificationManager.Posted[0].ToString());
+            var posted = device.NotificationManager.Posted.Single();
+            Assert.Equal("Habari: Filamu mpya", posted.Value.ToString());
 
-            device.TapNotification(0);
+            device.TapNotification(posted.Key);
             Assert.IsType<MainActivity>(device.Top);
             Assert.Equal("Habari", device.Dialog.Title);
             Assert.Equal("Filamu mpya", device.Dialog.Message);
@@ -131,9 +133,11 @@ namespace Nordador.Tests
         {
             var device = App.Home();
             device.Push(new Dictionary<string, string> { ["release"] = "{\"Id\":3}" });
-            Assert.Equal("Njia ya Imani", device.NotificationManager.Posted[0].Title);
+            device.Push(new Dictionary<string, string> { ["release"] = "{\"Id\":1}" });
+            var posted = device.NotificationManager.Posted;
+            Assert.Equal(new[] { "Mvua ya Alfajiri", "Njia ya Imani" }, posted.Values.Select(n => n.Title).OrderBy(t => t));
 
-            device.TapNotification(0);
+            device.TapNotification(posted.Single(p => p.Value.Title == "Njia ya Imani").Key);
             Assert.IsType<ReleaseDetailsActivity>(device.Top);
             Assert.Equal("Njia ya Imani", device.Text("release_details_title"));
             device.NoCrash();

@@ -270,8 +270,9 @@ namespace Nordador.Fragments
                 // ClearTop reuses an existing player activity rather than stacking a second one.
                 resultIntent.AddFlags(ActivityFlags.ClearTop);
 
-                // OneShot makes the pending intent usable only once.
-                var resultPendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.OneShot);
+                // OneShot makes the pending intent usable only once; UpdateCurrent gives a still unused one
+                // this video.
+                var resultPendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
                 var channelId = "Downloads";
                 var channelName = context.Resources.GetString(Resource.String.notification_downloads);

@@ -24,7 +24,7 @@ namespace Nordador.Services
         const string TAG = "NotificationsService";
         const string RELEASES_CHANNEL_ID = "Releases";
         const string PAYMENT_CHANNEL_ID = "Payments";
-        const string ANNOUNCEMENTS_CHANNEL_ID = "Releases";
+        const string ANNOUNCEMENTS_CHANNEL_ID = "Announcements";
 
         public override async void OnMessageReceived(RemoteMessage message)
         {
@@ -75,7 +75,8 @@ namespace Nordador.Services
             var intent = new Intent(this, typeof(ReleaseDetailsActivity));
             intent.PutExtra("release", releaseData);
             intent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var notificationId = (int)DateTime.Now.Ticks;
+            var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             if ((int)Build.VERSION.SdkInt >= 26)
@@ -110,7 +111,7 @@ namespace Nordador.Services
             }
 
             var notificationManagerCompat = (NotificationManager)GetSystemService(NotificationService);
-            notificationManagerCompat.Notify(0, notificationBuilder.Build());
+            notificationManagerCompat.Notify(notificationId, notificationBuilder.Build());
         }
 
         async Task SendAnnouncementNotification(string content)
@@ -129,16 +130,17 @@ namespace Nordador.Services
             var intent = new Intent(this, typeof(MainActivity));
             intent.PutExtra("announcement", content);
             intent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var notificationId = (int)DateTime.Now.Ticks;
+            var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             if ((int)Build.VERSION.SdkInt >= 26)
             {
-                NotificationChannel channel = new NotificationChannel(RELEASES_CHANNEL_ID, title, NotificationImportance.Default);
+                NotificationChannel channel = new NotificationChannel(ANNOUNCEMENTS_CHANNEL_ID, title, NotificationImportance.Default);
                 notificationManager.CreateNotificationChannel(channel);
             }
 
-            var notificationBuilder = new NotificationCompat.Builder(this, RELEASES_CHANNEL_ID)
+            var notificationBuilder = new NotificationCompat.Builder(this, ANNOUNCEMENTS_CHANNEL_ID)
                     .SetSmallIcon(Resource.Drawable.ic_stat_name)
                     .SetContentTitle(title)
                     .SetContentText(message)
@@ -161,7 +163,7 @@ namespace Nordador.Services
 			}
 
             var notificationManagerCompat = (NotificationManager)GetSystemService(NotificationService);
-            notificationManagerCompat.Notify(0, notificationBuilder.Build());
+            notificationManagerCompat.Notify(notificationId, notificationBuilder.Build());
         }
 
         void SendPaymentNotification()
@@ -169,7 +171,8 @@ namespace Nordador.Services
             var intent = new Intent(this, typeof(MainActivity));
             intent.PutExtra("paid", true);
             intent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var notificationId = (int)DateTime.Now.Ticks;
+            var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             if ((int)Build.VERSION.SdkInt >= 26)
@@ -187,7 +190,7 @@ namespace Nordador.Services
                     .SetDefaults(-1);
 
             var notificationManagerCompat = (NotificationManager)GetSystemService(NotificationService);
-            notificationManagerCompat.Notify(0, notificationBuilder.Build());
+            notificationManagerCompat.Notify(notificationId, notificationBuilder.Build());
         }
 
         async Task<Bitmap> DownloadImage(string filename)

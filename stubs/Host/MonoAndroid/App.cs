@@ -120,7 +120,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000 }
+    public enum PendingIntentFlags { OneShot = 0x40000000, UpdateCurrent = 0x8000000 }
 
     public enum NotificationImportance { Default = 3 }
 
