@@ -52,6 +52,7 @@ namespace Nordador
             {
                 // On API 17 and below, the shared Resources are updated in place instead of a new
                 // context being created.
+                configuration.Locale = newLocale;
                 resources.UpdateConfiguration(configuration, resources.DisplayMetrics);
             }
 

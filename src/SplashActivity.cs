@@ -87,7 +87,7 @@ namespace Nordador
         {
             if ((int)Build.VERSION.SdkInt >= 17)
             {
-                BaseContext.CreateConfigurationContext(config);
+                BaseContext.Resources.UpdateConfiguration(config, BaseContext.Resources.DisplayMetrics);
             }
             else
             {
