@@ -17,10 +17,13 @@ namespace Nordador
 
             this.SetContentView(Resource.Layout.learn);
 
+            // When the activity is recreated from savedInstanceState, the fragment manager restores
+            // the LearnFragment, so a new one is added only on a fresh start.
+            if (savedInstanceState != null)
+                return;
+
             fragment = new LearnFragment();
 
-            // A new LearnFragment is added on every OnCreate, including when the activity is
-            // recreated from savedInstanceState.
             FragmentTransaction transaction = this.SupportFragmentManager.BeginTransaction();
             transaction.Add(Resource.Id.frame_container, fragment);
             transaction.Commit();
