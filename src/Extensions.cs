@@ -22,7 +22,7 @@ namespace Nordador
             }
             else
             {
-                return $"{fileSize:#,###.##}B";
+                return $"{fileSize:#,##0.##}B";
             }
         }
     }

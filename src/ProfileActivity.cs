@@ -123,6 +123,7 @@ namespace Nordador
           progressBar.Visibility = ViewStates.Gone;
 
           tvName.Text = SettingsHelper.GetName(this);
+          tvEmail.Text = SettingsHelper.GetEmail(this);
           tvPackageName.Text = _package.Name.ToUpper();
           tvExpiry.Text = _package.EndDate.ToString("dd MMMM, yyyy").ToUpper();
           container.Visibility = ViewStates.Visible;
@@ -160,6 +161,7 @@ namespace Nordador
           progressBar.Visibility = ViewStates.Gone;
 
           tvName.Text = SettingsHelper.GetName(this);
+          tvEmail.Text = SettingsHelper.GetEmail(this);
           tvPackageName.Text = _package.Name.ToUpper();
           tvExpiry.Text = _package.EndDate.ToString("dd MMMM, yyyy").ToUpper();
           container.Visibility = ViewStates.Visible;
