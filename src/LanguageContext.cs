@@ -31,7 +31,7 @@ namespace Nordador
             var configuration = resources.Configuration;
 
             var newLocale = new Locale(targetLanguage);
-            if ((int)Build.VERSION.SdkInt > 24)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.N)
             {
 
                 configuration.SetLocale(newLocale);
@@ -41,7 +41,7 @@ namespace Nordador
                 context = context.CreateConfigurationContext(configuration);
 
             }
-            else if ((int)Build.VERSION.SdkInt > 17)
+            else if (Build.VERSION.SdkInt > BuildVersionCodes.JellyBeanMr1)
             {
 
                 configuration.SetLocale(newLocale);
@@ -65,7 +65,7 @@ namespace Nordador
         /// </summary>
         private static Locale GetSystemLocale(Configuration config)
         {
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 return config.Locales.Get(0);
             }
@@ -75,7 +75,7 @@ namespace Nordador
 
         private static void SetSystemLocale(Configuration config, Locale locale)
         {
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 config.SetLocale(locale);
                 LocaleList.Default = new LocaleList(locale);
@@ -89,7 +89,7 @@ namespace Nordador
         void UpdateConfiguration(Configuration config, Context context)
         {
 
-            if ((int)Build.VERSION.SdkInt >= 17)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
             {
                 context = context.CreateConfigurationContext(config);
             }

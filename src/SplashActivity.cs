@@ -22,7 +22,7 @@ namespace Nordador
         {
             base.OnCreate(savedInstanceState);
 
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.AddFlags(WindowManagerFlags.LayoutNoLimits);
             }
@@ -61,7 +61,7 @@ namespace Nordador
 
         private static Locale GetSystemLocale(Configuration config)
         {
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 return config.Locales.Get(0);
             }
@@ -73,7 +73,7 @@ namespace Nordador
 
         private static void SetSystemLocale(Configuration config, Locale locale)
         {
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 config.SetLocale(locale);
             }
@@ -85,7 +85,7 @@ namespace Nordador
 
         private void UpdateConfiguration(Configuration config)
         {
-            if ((int)Build.VERSION.SdkInt >= 17)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
             {
                 BaseContext.Resources.UpdateConfiguration(config, BaseContext.Resources.DisplayMetrics);
             }

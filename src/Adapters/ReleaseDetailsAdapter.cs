@@ -301,7 +301,7 @@ namespace Nordador.Adapters
         private bool IsWifiOn()
         {
             var connectivity = (ConnectivityManager)context.GetSystemService(Android.Content.Context.ConnectivityService);
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 foreach (var network in connectivity.GetAllNetworks())
                 {

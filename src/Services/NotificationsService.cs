@@ -79,7 +79,7 @@ namespace Nordador.Services
             var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel channel = new NotificationChannel(RELEASES_CHANNEL_ID, Resources.GetString(Resource.String.channel_name), NotificationImportance.Default);
                 notificationManager.CreateNotificationChannel(channel);
@@ -134,7 +134,7 @@ namespace Nordador.Services
             var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel channel = new NotificationChannel(ANNOUNCEMENTS_CHANNEL_ID, title, NotificationImportance.Default);
                 notificationManager.CreateNotificationChannel(channel);
@@ -175,7 +175,7 @@ namespace Nordador.Services
             var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel channel = new NotificationChannel(PAYMENT_CHANNEL_ID, Resources.GetString(Resource.String.channel_name), NotificationImportance.Default);
                 notificationManager.CreateNotificationChannel(channel);

@@ -26,7 +26,7 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { O = 26, P = 28 }
+    public enum BuildVersionCodes { JellyBeanMr1 = 17, Lollipop = 21, N = 24, O = 26, P = 28 }
 
     public static class Build
     {
