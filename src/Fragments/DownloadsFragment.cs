@@ -312,10 +312,9 @@ namespace Nordador.Fragments
                     }
                 }
 
-                var sysNotificationMgr = (NotificationManager)context.GetSystemService(Context.NotificationService);
                 // The fixed id 1 means each new completion replaces the previous notification
                 // instead of adding a new one.
-                sysNotificationMgr.Notify(1, notificationBuilder.Build());
+                notificationManager.Notify(1, notificationBuilder.Build());
             }
 
             private async Task<Bitmap> DownloadImage(string filename)

@@ -40,8 +40,6 @@ namespace Nordador.Services
 
             if (message.Data.ContainsKey("subscription"))
             {
-                var subscription = message.Data["subscription"];
-
                 SettingsHelper.SaveAuthorized(true, this);
 
                 SendPaymentNotification();
@@ -92,7 +90,7 @@ namespace Nordador.Services
                     .SetTicker(release.Synopsis)
                     .SetAutoCancel(true)
                     .SetContentIntent(pendingIntent)
-                    .SetDefaults(-1);
+                    .SetDefaults((int)NotificationDefaults.All);
 
             if (release.Covers.Count > 0)
             {
@@ -110,8 +108,7 @@ namespace Nordador.Services
                 }
             }
 
-            var notificationManagerCompat = (NotificationManager)GetSystemService(NotificationService);
-            notificationManagerCompat.Notify(notificationId, notificationBuilder.Build());
+            notificationManager.Notify(notificationId, notificationBuilder.Build());
         }
 
         async Task SendAnnouncementNotification(string content)
@@ -147,7 +144,7 @@ namespace Nordador.Services
                     .SetTicker(message)
                     .SetAutoCancel(true)
                     .SetContentIntent(pendingIntent)
-                    .SetDefaults(-1);
+                    .SetDefaults((int)NotificationDefaults.All);
            
 
             if (!string.IsNullOrWhiteSpace(announcement.ImagePath))
@@ -162,8 +159,7 @@ namespace Nordador.Services
 				}
 			}
 
-            var notificationManagerCompat = (NotificationManager)GetSystemService(NotificationService);
-            notificationManagerCompat.Notify(notificationId, notificationBuilder.Build());
+            notificationManager.Notify(notificationId, notificationBuilder.Build());
         }
 
         void SendPaymentNotification()
@@ -187,10 +183,9 @@ namespace Nordador.Services
                     .SetContentText(Resources.GetString(Resource.String.notification_text))
                     .SetAutoCancel(true)
                     .SetContentIntent(pendingIntent)
-                    .SetDefaults(-1);
+                    .SetDefaults((int)NotificationDefaults.All);
 
-            var notificationManagerCompat = (NotificationManager)GetSystemService(NotificationService);
-            notificationManagerCompat.Notify(notificationId, notificationBuilder.Build());
+            notificationManager.Notify(notificationId, notificationBuilder.Build());
         }
 
         async Task<Bitmap> DownloadImage(string filename)
@@ -201,9 +196,7 @@ namespace Nordador.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var bitmap = BitmapFactory.DecodeByteArray(response.RawBytes, 0, response.RawBytes.Length);
-
-                return bitmap;
+                return BitmapFactory.DecodeByteArray(response.RawBytes, 0, response.RawBytes.Length);
             }
 
             return null;
@@ -217,9 +210,7 @@ namespace Nordador.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var bitmap = BitmapFactory.DecodeByteArray(response.RawBytes, 0, response.RawBytes.Length);
-
-                return bitmap;
+                return BitmapFactory.DecodeByteArray(response.RawBytes, 0, response.RawBytes.Length);
             }
 
             return null;
