@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Android.Gms.Common.Util;
@@ -45,7 +46,7 @@ namespace Nordador.Data
 
             // Only an exact 200 counts as success; any other status, including other 2xx codes,
             // yields null.
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -61,7 +62,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<LandingData>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -77,7 +78,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<LandingData>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -97,7 +98,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<Release>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -113,7 +114,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<List<Release>>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -129,7 +130,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<List<Release>>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -151,7 +152,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteTaskAsync<List<Release>>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -172,7 +173,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteTaskAsync<List<SubscriptionPlan>>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -195,7 +196,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<Subscription>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -218,11 +219,9 @@ namespace Nordador.Data
             request.AddJsonBody(stats);
             request.AddHeader("Authorization", "Bearer " + token);
 
-            var json = JsonConvert.SerializeObject(stats);
-
             var response = await client.ExecuteAsync(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return true;
             }
@@ -245,7 +244,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<string>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Content;
             }
@@ -264,7 +263,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return true;
             }
@@ -287,7 +286,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync<Subscription>(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
             }
@@ -311,7 +310,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 var invoice = JObject.Parse(response.Content);
 
@@ -347,7 +346,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync(request);
 
-            if ((int)response.StatusCode == 201 || (int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.Created || response.StatusCode == HttpStatusCode.OK)
             {
                 // For providers whose name ends in "tanzania", the user is prompted on the handset
                 // itself. A fixed PIN prompt is shown in Swahili when the locale is "sw" and in
@@ -392,7 +391,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync(request);
 
-            if ((int)response.StatusCode == 201 || (int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.Created || response.StatusCode == HttpStatusCode.OK)
             {
                 if (provider.EndsWith("tanzania"))
                 {
@@ -434,7 +433,7 @@ namespace Nordador.Data
 
             var response = await client.ExecuteAsync(request);
 
-            if ((int)response.StatusCode == 200)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Content.Replace("\"", "");
             }
@@ -467,15 +466,13 @@ namespace Nordador.Data
                 referral
             };
 
-            var json = JsonConvert.SerializeObject(data);
-
             request.AddJsonBody(data);
 
             try
             {
                 var response = await client.ExecuteAsync(request);
 
-                if ((int)response.StatusCode == 200)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     return true;
                 }
@@ -504,16 +501,14 @@ namespace Nordador.Data
 
             for (int i = 1; i <= 5; i++)
             {
-                var request = new RestRequest("programs", RestSharp.Method.GET);
+                var request = new RestRequest("programs", Method.GET);
 
                 request.AddParameter("page", i);
                 request.AddHeader("Authorization", uscreenApiKey);
 
                 var response = await client.ExecuteTaskAsync(request);
 
-                var statusCode = (int)response.StatusCode;
-
-                if (statusCode == 200)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     var releasesPage = ParseReleases(response.Content);
 
@@ -536,11 +531,11 @@ namespace Nordador.Data
         {
             var releases = new List<Release>();
 
-            var arr = JArray.Parse(json);
+            var programs = JArray.Parse(json);
 
-            foreach (var pr in arr)
+            foreach (var program in programs)
             {
-                var obj = (JObject)pr;
+                var obj = (JObject)program;
 
                 var release = new Release()
                 {
@@ -550,27 +545,27 @@ namespace Nordador.Data
                     Covers = new List<Cover>()
                 };
 
-                var m = (string)obj["main_poster_url"];
-                var s = (string)obj["secondary_poster_url"];
+                var mainPoster = (string)obj["main_poster_url"];
+                var secondaryPoster = (string)obj["secondary_poster_url"];
 
-                if (m != null)
+                if (mainPoster != null)
                 {
                     release.Covers.Add(new Cover()
                     {
-                        Image = m,
+                        Image = mainPoster,
                         Orientation = Orientation.Landscape,
-                        Thumbnail = m,
+                        Thumbnail = mainPoster,
                         ReleaseId = release.Id
                     });
                 }
 
-                if (s != null)
+                if (secondaryPoster != null)
                 {
                     release.Covers.Add(new Cover()
                     {
-                        Image = s,
+                        Image = secondaryPoster,
                         Orientation = Orientation.Landscape,
-                        Thumbnail = s,
+                        Thumbnail = secondaryPoster,
                         ReleaseId = release.Id
                     });
                 }
@@ -588,7 +583,7 @@ namespace Nordador.Data
         /// </summary>
         private static LandingData BuildData(List<Release> releases)
         {
-            var popular = new Genre()
+            var topRated = new Genre()
             {
                 Id = 1,
                 Name = "Top rated",
@@ -596,7 +591,7 @@ namespace Nordador.Data
                 Releases = new List<Release>()
             };
 
-            var released = new Genre()
+            var newRelease = new Genre()
             {
                 Id = 2,
                 Name = "New Release",
@@ -604,7 +599,7 @@ namespace Nordador.Data
                 Releases = new List<Release>()
             };
 
-            var mostPlayed = new Genre()
+            var popular = new Genre()
             {
                 Id = 3,
                 Name = "Popular",
@@ -612,7 +607,7 @@ namespace Nordador.Data
                 Releases = new List<Release>()
             };
 
-            var recent = new Genre()
+            var series = new Genre()
             {
                 Id = 4,
                 Name = "Series",
@@ -636,7 +631,7 @@ namespace Nordador.Data
                 Releases = new List<Release>()
             };
 
-            var comedy = new Genre()
+            var drama = new Genre()
             {
                 Id = 7,
                 Name = "Drama",
@@ -644,7 +639,7 @@ namespace Nordador.Data
                 Releases = new List<Release>()
             };
 
-            var drama = new Genre()
+            var comedy = new Genre()
             {
                 Id = 1,
                 Name = "Comedy",
@@ -661,7 +656,7 @@ namespace Nordador.Data
             };
 
             // Only the first three genres are ever filled, so the rest stay empty.
-            var genres = new List<Genre>() { popular, released, mostPlayed, recent, adventure, spiritual, comedy, drama, old };
+            var genres = new List<Genre>() { topRated, newRelease, popular, series, adventure, spiritual, drama, comedy, old };
 
             foreach (var release in releases)
             {
