@@ -39,11 +39,11 @@ namespace Nordador
             var bottomNavigationBar = FindViewById<Google.Android.Material.BottomNavigation.BottomNavigationView>(Resource.Id.bottom_navigation);
             bottomNavigationBar.NavigationItemSelected += (sender, e) =>
             {
-                var fragmentAtive = SupportFragmentManager.BeginTransaction();
+                var fragmentTransaction = SupportFragmentManager.BeginTransaction();
                 var activeFragment = SupportFragmentManager.PrimaryNavigationFragment;
                 if (activeFragment != null)
                 {
-                    fragmentAtive.Hide(activeFragment);
+                    fragmentTransaction.Hide(activeFragment);
                 }
                 AndroidX.Fragment.App.Fragment newFragment;
                 if (e.Item.ItemId == Resource.Id.action_home)
@@ -52,11 +52,11 @@ namespace Nordador
                     if (newFragment == null)
                     {
                         newFragment = new HomeFragment();
-                        fragmentAtive.Add(Resource.Id.fragmentControler, newFragment, "Home");
+                        fragmentTransaction.Add(Resource.Id.fragmentControler, newFragment, "Home");
                     }
                     else
                     {
-                        fragmentAtive.Show(newFragment);
+                        fragmentTransaction.Show(newFragment);
                     }
                 }
                 else if (e.Item.ItemId == Resource.Id.action_search)
@@ -65,11 +65,11 @@ namespace Nordador
                     if (newFragment == null)
                     {
                         newFragment = new SearchFragment();
-                        fragmentAtive.Add(Resource.Id.fragmentControler, newFragment, "Search");
+                        fragmentTransaction.Add(Resource.Id.fragmentControler, newFragment, "Search");
                     }
                     else
                     {
-                        fragmentAtive.Show(newFragment);
+                        fragmentTransaction.Show(newFragment);
                     }
                 }
                 else if (e.Item.ItemId == Resource.Id.action_downloads)
@@ -78,11 +78,11 @@ namespace Nordador
                     if (newFragment == null)
                     {
                         newFragment = new DownloadsFragment();
-                        fragmentAtive.Add(Resource.Id.fragmentControler, newFragment, "Downloads");
+                        fragmentTransaction.Add(Resource.Id.fragmentControler, newFragment, "Downloads");
                     }
                     else
                     {
-                        fragmentAtive.Show(newFragment);
+                        fragmentTransaction.Show(newFragment);
                     }
                 }
                 else
@@ -91,16 +91,16 @@ namespace Nordador
                     if (newFragment == null)
                     {
                         newFragment = new SettingsFragment();
-                        fragmentAtive.Add(Resource.Id.fragmentControler, newFragment, "Settings");
+                        fragmentTransaction.Add(Resource.Id.fragmentControler, newFragment, "Settings");
                     }
                     else
                     {
-                        fragmentAtive.Show(newFragment);
+                        fragmentTransaction.Show(newFragment);
                     }
                 }
-                fragmentAtive.SetPrimaryNavigationFragment(newFragment);
-                fragmentAtive.SetReorderingAllowed(true);
-                fragmentAtive.Commit();
+                fragmentTransaction.SetPrimaryNavigationFragment(newFragment);
+                fragmentTransaction.SetReorderingAllowed(true);
+                fragmentTransaction.Commit();
             };
             if (Intent.GetBooleanExtra("fromSettings", false))
             {

@@ -102,8 +102,8 @@ namespace Nordador
       // finished.
       btnRenew.Click += (sender, e) =>
       {
-        var renewIntvent = new Android.Content.Intent(this, typeof(PlansActivity));
-        this.StartActivityForResult(renewIntvent, PAYMENT_REQUEST_CODE);
+        var renewIntent = new Android.Content.Intent(this, typeof(PlansActivity));
+        this.StartActivityForResult(renewIntent, PAYMENT_REQUEST_CODE);
       };
     }
 
@@ -131,8 +131,8 @@ namespace Nordador
         else
         {
           // A signed-in viewer with no package goes straight to plan selection.
-          var profileIntent = new Android.Content.Intent(this, typeof(PlansActivity));
-          this.StartActivityForResult(profileIntent, PAYMENT_REQUEST_CODE);
+          var plansIntent = new Android.Content.Intent(this, typeof(PlansActivity));
+          this.StartActivityForResult(plansIntent, PAYMENT_REQUEST_CODE);
         }
       }
 

@@ -143,12 +143,12 @@ namespace Nordador.Adapters
 
                     try
                     {
-                        var directoy = new File(context.GetExternalFilesDir("Downloads").AbsolutePath
+                        var file = new File(context.GetExternalFilesDir("Downloads").AbsolutePath
                         , item.Filename);
                         // A failed file delete is ignored, so the record is still removed.
                         try
                         {
-                            directoy.Delete();
+                            file.Delete();
                         }
                         catch (System.Exception)
                         {

@@ -284,9 +284,9 @@ namespace Nordador.Adapters
 
             // A layout manager is set once per holder so each rebind only needs to swap the
             // adapter.
-            LinearLayoutManager ReleasesManager = new LinearLayoutManager(itemView.Context, LinearLayoutManager.Horizontal, false);
+            LinearLayoutManager releasesManager = new LinearLayoutManager(itemView.Context, LinearLayoutManager.Horizontal, false);
 
-            RecyclerView.SetLayoutManager(ReleasesManager);            
+            RecyclerView.SetLayoutManager(releasesManager);            
             
             itemView.Click += (sender, e) => clickListener(new MainAdapterClickEventArgs { View = itemView, Position = AdapterPosition });
             itemView.LongClick += (sender, e) => longClickListener(new MainAdapterClickEventArgs { View = itemView, Position = AdapterPosition });

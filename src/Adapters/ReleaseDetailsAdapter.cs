@@ -66,14 +66,14 @@ namespace Nordador.Adapters
                 // only when a "Trailers" channel has at least one video. Trailer is set here, so
                 // it must be known before row 0 is bound.
                 case 0:
-                    var infoChannel = release.Channels.FirstOrDefault(x => x.Name == "Trailers");
+                    var trailersChannel = release.Channels.FirstOrDefault(x => x.Name == "Trailers");
 
-                    if (infoChannel != null)
+                    if (trailersChannel != null)
                     {
-                        var ivideo = infoChannel.Videos.FirstOrDefault();
-                        if (ivideo != null)
+                        var video = trailersChannel.Videos.FirstOrDefault();
+                        if (video != null)
                         {
-                            trailer = ivideo;
+                            trailer = video;
                             View itemView1 = LayoutInflater.From(parent.Context).
                                                    Inflate(Resource.Layout.release_details_item, parent, false);
                             return new ReleaseDetailsAdapterInfoViewHolder(itemView1, OnClick, OnLongClick);
@@ -130,13 +130,13 @@ namespace Nordador.Adapters
                 // title has at least one real episode.
                 if (release.Channels.Where(x => x.ChannelType != ReleaseChannelType.Trailer && x.ChannelType != ReleaseChannelType.Promo).SelectMany(x => x.Videos).FirstOrDefault() == null)
                 {
-                    var ll = holder.PlayIcon.Parent as View;
-                    ll.Visibility = ViewStates.Gone;
+                    var playArea = holder.PlayIcon.Parent as View;
+                    playArea.Visibility = ViewStates.Gone;
                 }
                 else
                 {
-                    var ll = holder.PlayIcon.Parent as View;
-                    ll.Visibility = ViewStates.Visible;
+                    var playArea = holder.PlayIcon.Parent as View;
+                    playArea.Visibility = ViewStates.Visible;
                 }
 
                 if (release.Covers.Count > 0)

@@ -113,10 +113,10 @@ namespace Nordador.Adapters
                 ItemLongClick(this, args);
         }
 
-        public void OnImageLoadFailed(Picasso p0, Android.Net.Uri p1, Java.Lang.Exception p2)
+        public void OnImageLoadFailed(Picasso picasso, Android.Net.Uri uri, Java.Lang.Exception exception)
         {
             // Logs only the stack trace of the failure, tagged with the app name.
-            Android.Util.Log.Debug("Nordador", p2.StackTrace);
+            Android.Util.Log.Debug("Nordador", exception.StackTrace);
         }
     }
 

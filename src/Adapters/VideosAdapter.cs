@@ -134,18 +134,18 @@ namespace Nordador.Adapters
             if(video.VideoFiles != null)
             {
                 // SingleOrDefault throws if more than one H.264 file matches the same resolution.
-                var videoFile = video.VideoFiles.SingleOrDefault(x => x.Format == "H.264" && x.Filename.Contains("720p"));
-                if(videoFile != null)
+                var hdFile = video.VideoFiles.SingleOrDefault(x => x.Format == "H.264" && x.Filename.Contains("720p"));
+                if(hdFile != null)
                 {
-                    options[0] = "HD (" + Extensions.FormatFileSize(videoFile.FileSize) + ")";
-                    fileSizes[0] = videoFile.FileSize;
+                    options[0] = "HD (" + Extensions.FormatFileSize(hdFile.FileSize) + ")";
+                    fileSizes[0] = hdFile.FileSize;
                 }
 
-                var videoFile2 = video.VideoFiles.SingleOrDefault(x => x.Format == "H.264" && x.Filename.Contains("360p"));
-                if(videoFile2 != null)
+                var sdFile = video.VideoFiles.SingleOrDefault(x => x.Format == "H.264" && x.Filename.Contains("360p"));
+                if(sdFile != null)
                 {
-                    options[1] = "SD (" + Extensions.FormatFileSize(videoFile2.FileSize) + ")";
-                    fileSizes[1] = videoFile2.FileSize;
+                    options[1] = "SD (" + Extensions.FormatFileSize(sdFile.FileSize) + ")";
+                    fileSizes[1] = sdFile.FileSize;
                 }
             }
 
@@ -222,7 +222,7 @@ namespace Nordador.Adapters
 
                 // The id returned by the download manager becomes the record's Id, linking the
                 // stored download to the queued one.
-                var queueOrder = downloadManager.Enqueue(request);
+                var downloadId = downloadManager.Enqueue(request);
                 Analytics.TrackEvent("Initiated Download", null);
 
                 Toast.MakeText(context, Resource.String.notification_download, ToastLength.Short).Show();
@@ -230,7 +230,7 @@ namespace Nordador.Adapters
                 // Save download
                 var releaseJson = JsonConvert.SerializeObject(release);
 
-                await Repository.SaveDownload(new Download { ReleaseData = releaseJson, Completed = false, Id = queueOrder, Filename = filename, VideoId = video.Id, ReleaseId = release.Id, Title = release.Title + " - " + video.Title, TotalBytes = fileSize, Url = url });
+                await Repository.SaveDownload(new Download { ReleaseData = releaseJson, Completed = false, Id = downloadId, Filename = filename, VideoId = video.Id, ReleaseId = release.Id, Title = release.Title + " - " + video.Title, TotalBytes = fileSize, Url = url });
             });
             alert.Show();
         }
