@@ -207,7 +207,7 @@ namespace Nordador
 
                     // countryCode may be null. langCode is the interface language preference and
                     // defaults to "en".
-                    var result1 = await ServiceHelper.RegisterPaymentAccount(email, name, deviceToken, deviceId, "Android", countryCode,
+                    await ServiceHelper.RegisterPaymentAccount(email, name, deviceToken, deviceId, "Android", countryCode,
                         langCode, deviceModel, deviceName, osVersion, referrer);
 
                     Log.Info(TAG, "Registration successful");

@@ -67,7 +67,7 @@ namespace Nordador.Data
             var item = await database.Table<Download>().Where(x => x.Id == downloadId).FirstOrDefaultAsync();
 
             item.Completed = status;
-            _ = await database.UpdateAsync(item);
+            await database.UpdateAsync(item);
         }
 
         public static async Task SaveDownload(Download data)
@@ -75,7 +75,7 @@ namespace Nordador.Data
             CheckDatabase();
 
             // A row with the same primary key is replaced instead of raising a conflict.
-            _ = await database.InsertOrReplaceAsync(data);
+            await database.InsertOrReplaceAsync(data);
         }
 
         public static async Task DeleteDownload(long downloadId)
@@ -87,7 +87,7 @@ namespace Nordador.Data
             // Both download receivers handle a failed download, so the other one may have removed it already.
             if (item != null)
             {
-                _ = await database.DeleteAsync(item);
+                await database.DeleteAsync(item);
             }
         }
 
@@ -117,14 +117,12 @@ namespace Nordador.Data
         {
             CheckDatabase();
 
-            _ = await database.UpdateAllAsync(stats);
+            await database.UpdateAllAsync(stats);
         }
 
         public static async Task<List<ViewStat>> GetUniqueViewStats(int count)
         {
             CheckDatabase();
-
-            var all = await database.Table<ViewStat>().Where(x => x.EndPosition > 0).ToListAsync();
 
             var weekAgo = DateTime.Now.AddDays(-7);
 
@@ -180,7 +178,7 @@ namespace Nordador.Data
         {
             CheckDatabase();
 
-            _ = await database.InsertAsync(data);
+            await database.InsertAsync(data);
         }
 
         /// <summary>

@@ -57,9 +57,7 @@ namespace Nordador.Fragments
             {
                 Analytics.TrackEvent("Searched for item");
 
-                var response = await ServiceHelper.Search(e.NewText);
-
-                var releases = response;
+                var releases = await ServiceHelper.Search(e.NewText);
                 // A null result leaves the previous results and the hint as they are.
                 if (releases != null && e.NewText == searchView.Query)
                 {
