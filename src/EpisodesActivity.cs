@@ -25,8 +25,8 @@ namespace Nordador
             FindViewById<ImageView>(Resource.Id.btn_back).Click += delegate { OnBackPressed(); };
 
             recyclerView = FindViewById<RecyclerView>(Resource.Id.rv_releases);
-            var layoutManager1 = new LinearLayoutManager(this);
-            recyclerView.SetLayoutManager(layoutManager1);
+            var layoutManager = new LinearLayoutManager(this);
+            recyclerView.SetLayoutManager(layoutManager);
 
             // The caller must supply the release as JSON under "release". The same string is
             // passed on unchanged to PlayActivity.

@@ -29,15 +29,15 @@ namespace Nordador
 
             recyclerView = FindViewById<RecyclerView>(Resource.Id.rv_releases);
             // Releases are shown in a three-column grid.
-            var layoutManager1 = new GridLayoutManager(this, 3);
-            recyclerView.SetLayoutManager(layoutManager1);
+            var layoutManager = new GridLayoutManager(this, 3);
+            recyclerView.SetLayoutManager(layoutManager);
 
             // The caller must supply the genre as JSON under "genre".
             var genreJson = Intent.GetStringExtra("genre");
             var genre = JsonConvert.DeserializeObject<Genre>(genreJson);
 
-            var adapter1 = new ReleasesAdapter(this, genre.Releases.ToArray());
-            recyclerView.SetAdapter(adapter1);
+            var adapter = new ReleasesAdapter(this, genre.Releases.ToArray());
+            recyclerView.SetAdapter(adapter);
 
             var preferences = PreferenceManager.GetDefaultSharedPreferences(this);
             // The interface language defaults to "en". Any other stored value shows the Swahili
@@ -49,7 +49,7 @@ namespace Nordador
             else
                 titleView.Text = genre.SwahiliName;
 
-            adapter1.ItemClick += (sender, e) => {
+            adapter.ItemClick += (sender, e) => {
 
                 // The adapter was built from genre.Releases in the same order, so e.Position
                 // indexes both.
